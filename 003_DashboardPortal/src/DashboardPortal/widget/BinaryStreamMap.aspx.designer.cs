@@ -1,0 +1,7 @@
+namespace WidgetGraph
+{
+    public partial class BinaryStreamMap
+    {
+        protected global::WidgetGraph.BinaryStreamUserControl graph1;
+    }
+}

@@ -1,0 +1,7 @@
+namespace WidgetGraph
+{
+    public partial class BinaryStreamChart
+    {
+        protected BinaryStreamUserControl graph1;
+    }
+}
