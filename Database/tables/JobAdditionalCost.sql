@@ -1,0 +1,21 @@
+DROP TABLE IF EXISTS JobAdditionalCost;
+CREATE TABLE JobAdditionalCost (
+  JobAdditionalCostID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  JobID INT NOT NULL,
+  IsCharge TINYINT(1) NOT NULL DEFAULT 0,
+  CostDate DATETIME NULL,
+  Description VARCHAR(100) NULL,
+  AccountCode VARCHAR(500) NULL,
+  ServiceItemCode VARCHAR(500) NULL,
+  CostExTax DECIMAL(18,2) NULL,
+  CostIncTax DECIMAL(18,2) NULL,
+  ChargeExTax DECIMAL(18,2) NULL,
+  ChargeIncTax DECIMAL(18,2) NULL,
+  TaxCodeLinkID VARCHAR(50) NULL,
+  RefID INT NULL,
+  ItemRefCode VARCHAR(50) NULL,
+  CreditorCode VARCHAR(50) NULL,
+  DebtorCode VARCHAR(50) NULL,
+  InvoiceNo VARCHAR(20) NULL,
+  PurchaseOrderNo VARCHAR(17) NULL
+);
