@@ -11,6 +11,7 @@ using System.Data.SqlClient;
 using System.Data;
 using System.Configuration;
 using System.Diagnostics;
+using TestTraceClassSrc;
 
 namespace QuavaDex
 {

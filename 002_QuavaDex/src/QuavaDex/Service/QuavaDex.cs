@@ -8,9 +8,6 @@ using System.Xml;
 
 namespace QuavaDex
 {
-    [WebService(Namespace = "http://services.example/QuavaDex/")]
-    [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
-    [System.ComponentModel.ToolboxItem(false)]
     public partial class QuavaDex : System.Web.Services.WebService
     {
         /// <summary>

@@ -1,0 +1,77 @@
+global using Xunit;
+using System.Net;
+using System.Text;
+using System.Text.Json;
+using System.Xml.Linq;
+using MySqlConnector;
+
+namespace Tests;
+
+/// <summary>Calls the started program as its users do, and reads and writes its MariaDB database.</summary>
+public static class Backend
+{
+    public static readonly string Url = Environment.GetEnvironmentVariable("BACKEND_URL") ?? "http://127.0.0.1:8080";
+    public static readonly string Database = Environment.GetEnvironmentVariable("BACKEND_DB")
+        ?? "Server=/run/mysqld/mysqld.sock;Protocol=Unix;User=root;Database=backend;Allow User Variables=true";
+    public static readonly XNamespace Ns = "http://services.example/QuavaDex/";
+    public static readonly HttpClient Http = new(new HttpClientHandler { AllowAutoRedirect = false }) { Timeout = TimeSpan.FromSeconds(100) };
+
+    /// <summary>Calls a QuavaDex web method over SOAP 1.1; body holds the parameter elements; returns the method's Response element.</summary>
+    public static async Task<XElement> Soap(string method, string body)
+    {
+        var envelope = $"<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><{method} xmlns=\"{Ns}\">{body}</{method}></soap:Body></soap:Envelope>";
+        var request = new HttpRequestMessage(HttpMethod.Post, Url + "/QuavaDex/QuavaDex.asmx") { Content = new StringContent(envelope, Encoding.UTF8, "text/xml") };
+        request.Headers.Add("SOAPAction", $"\"{Ns}{method}\"");
+        var response = await Http.SendAsync(request);
+        var text = await response.Content.ReadAsStringAsync();
+        Assert.True(response.StatusCode == HttpStatusCode.OK, $"{method}: {(int)response.StatusCode} {text}");
+        return XDocument.Parse(text).Descendants(Ns + method + "Response").Single();
+    }
+
+    /// <summary>A child of a SOAP response (Result, message, ...), as text.</summary>
+    public static string Value(this XElement response, string name) => (string)response.Element(Ns + name);
+
+    /// <summary>Sends a request with an optional JSON body; returns the response, failing on a server error.</summary>
+    public static async Task<HttpResponseMessage> Send(HttpMethod method, string path, object json = null)
+    {
+        var request = new HttpRequestMessage(method, Url + path);
+        request.Headers.Accept.ParseAdd("application/json");
+        if (json != null)
+            request.Content = new StringContent(JsonSerializer.Serialize(json), Encoding.UTF8, "application/json");
+        var response = await Http.SendAsync(request);
+        Assert.True((int)response.StatusCode < 500, $"{method} {path}: {(int)response.StatusCode} {await response.Content.ReadAsStringAsync()}");
+        return response;
+    }
+
+    /// <summary>GETs a path and parses its JSON answer.</summary>
+    public static async Task<JsonElement> GetJson(string path)
+    {
+        var response = await Send(HttpMethod.Get, path);
+        return JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement;
+    }
+
+    /// <summary>Runs SQL on the program's database (@p0, @p1, ... take the args).</summary>
+    public static int Exec(string sql, params object[] args)
+    {
+        using var command = Command(sql, args);
+        return command.ExecuteNonQuery();
+    }
+
+    /// <summary>The first column of the first row of a query.</summary>
+    public static object Scalar(string sql, params object[] args)
+    {
+        using var command = Command(sql, args);
+        return command.ExecuteScalar();
+    }
+
+    static MySqlCommand Command(string sql, object[] args)
+    {
+        var connection = new MySqlConnection(Database);
+        connection.Open();
+        var command = new MySqlCommand(sql, connection);
+        command.Disposed += (s, e) => connection.Dispose();
+        for (int i = 0; i < args.Length; i++)
+            command.Parameters.AddWithValue("@p" + i, args[i]);
+        return command;
+    }
+}
