@@ -1,0 +1,6 @@
+DROP TABLE IF EXISTS CustomerGroup;
+CREATE TABLE CustomerGroup (
+  CustomerGroupID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  CustomerGroupCode VARCHAR(50) NOT NULL,
+  CustomerGroupDesc VARCHAR(100) NULL
+);
