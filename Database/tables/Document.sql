@@ -9,5 +9,6 @@ CREATE TABLE Document (
   JobAssetDefectID INT NULL,
   JobSurveyID INT NULL,
   JobSurveyDefectID INT NULL,
-  CompanyContactID INT NULL
+  CompanyContactID INT NULL,
+  SiteBuildingID INT NULL
 );

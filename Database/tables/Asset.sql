@@ -1,0 +1,33 @@
+DROP TABLE IF EXISTS Asset;
+CREATE TABLE Asset (
+  AssetID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  AssetNo VARCHAR(50) NOT NULL DEFAULT '',
+  AssetName VARCHAR(200) NOT NULL DEFAULT '',
+  Quantity INT NULL,
+  AssetSystemID INT NULL,
+  AssetTypeID INT NULL,
+  AssetConditionID INT NULL,
+  SiteID INT NULL,
+  SiteBuildingID INT NULL,
+  SiteBuildingLevelID INT NULL,
+  SiteBuildingLevelRoomID INT NULL,
+  Location VARCHAR(500) NULL,
+  RegistrationNo VARCHAR(100) NULL,
+  Rating VARCHAR(100) NULL,
+  SerialNumber VARCHAR(100) NULL,
+  ModelNumber VARCHAR(100) NULL,
+  AssetSize VARCHAR(100) NULL,
+  Barcode VARCHAR(100) NULL,
+  ExpectedLifeYears INT NULL,
+  InstallationDate DATETIME NULL,
+  ReplacementPrice DECIMAL(18,2) NULL,
+  ManufacturerCompanyID INT NULL,
+  ObsoleteDate DATETIME NULL,
+  Scheduled TINYINT(1) NOT NULL DEFAULT 0,
+  AssetPicture LONGBLOB NULL,
+  InActive TINYINT(1) NOT NULL DEFAULT 0,
+  LastModified DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP,
+  RecordVersion INT NOT NULL DEFAULT 0
+);
+CREATE TRIGGER Asset_VersionInsert BEFORE INSERT ON Asset FOR EACH ROW SET NEW.RecordVersion = NEXTVAL(RecordVersionSeq);
+CREATE TRIGGER Asset_VersionUpdate BEFORE UPDATE ON Asset FOR EACH ROW SET NEW.RecordVersion = NEXTVAL(RecordVersionSeq);

@@ -1,0 +1,8 @@
+DROP TABLE IF EXISTS AssetDocument;
+CREATE TABLE AssetDocument (
+  AssetDocumentID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  AssetID INT NOT NULL,
+  Filename VARCHAR(100) NULL,
+  Image LONGBLOB NULL,
+  DateCreated DATETIME NULL
+);

@@ -1,0 +1,9 @@
+DROP TABLE IF EXISTS AssetSystem;
+CREATE TABLE AssetSystem (
+  AssetSystemID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  AssetSystemDesc VARCHAR(200) NOT NULL DEFAULT '',
+  InActive TINYINT(1) NOT NULL DEFAULT 0,
+  RecordVersion INT NOT NULL DEFAULT 0
+);
+CREATE TRIGGER AssetSystem_VersionInsert BEFORE INSERT ON AssetSystem FOR EACH ROW SET NEW.RecordVersion = NEXTVAL(RecordVersionSeq);
+CREATE TRIGGER AssetSystem_VersionUpdate BEFORE UPDATE ON AssetSystem FOR EACH ROW SET NEW.RecordVersion = NEXTVAL(RecordVersionSeq);

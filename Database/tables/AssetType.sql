@@ -1,0 +1,11 @@
+DROP TABLE IF EXISTS AssetType;
+CREATE TABLE AssetType (
+  AssetTypeID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  AssetTypeDesc VARCHAR(200) NOT NULL DEFAULT '',
+  AssetSystemID INT NULL,
+  ExpectedLifeYears INT NULL,
+  InActive TINYINT(1) NOT NULL DEFAULT 0,
+  RecordVersion INT NOT NULL DEFAULT 0
+);
+CREATE TRIGGER AssetType_VersionInsert BEFORE INSERT ON AssetType FOR EACH ROW SET NEW.RecordVersion = NEXTVAL(RecordVersionSeq);
+CREATE TRIGGER AssetType_VersionUpdate BEFORE UPDATE ON AssetType FOR EACH ROW SET NEW.RecordVersion = NEXTVAL(RecordVersionSeq);

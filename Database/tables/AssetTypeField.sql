@@ -1,0 +1,12 @@
+DROP TABLE IF EXISTS AssetTypeField;
+CREATE TABLE AssetTypeField (
+  AssetTypeFieldID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  AssetTypeID INT NOT NULL,
+  CategoryName VARCHAR(200) NULL,
+  FieldName VARCHAR(200) NOT NULL DEFAULT '',
+  FieldTypeID INT NOT NULL DEFAULT 0,
+  OrderNo INT NOT NULL DEFAULT 0,
+  RecordVersion INT NOT NULL DEFAULT 0
+);
+CREATE TRIGGER AssetTypeField_VersionInsert BEFORE INSERT ON AssetTypeField FOR EACH ROW SET NEW.RecordVersion = NEXTVAL(RecordVersionSeq);
+CREATE TRIGGER AssetTypeField_VersionUpdate BEFORE UPDATE ON AssetTypeField FOR EACH ROW SET NEW.RecordVersion = NEXTVAL(RecordVersionSeq);

@@ -1,0 +1,11 @@
+DROP TABLE IF EXISTS JobSafetyCheck;
+CREATE TABLE JobSafetyCheck (
+  JobSafetyCheckID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  JobID INT NOT NULL,
+  SafetyCheckID INT NULL,
+  StartedDate DATETIME NULL,
+  CompletedDate DATETIME NULL,
+  TechnicianID INT NULL,
+  StatusID INT NULL,
+  Signature LONGBLOB NULL
+);

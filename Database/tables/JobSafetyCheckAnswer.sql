@@ -1,0 +1,12 @@
+DROP TABLE IF EXISTS JobSafetyCheckAnswer;
+CREATE TABLE JobSafetyCheckAnswer (
+  JobSafetyCheckAnswerID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  JobSafetyCheckID INT NOT NULL,
+  Question TEXT NULL,
+  AnswerYes TINYINT(1) NOT NULL DEFAULT 0,
+  Comment TEXT NULL,
+  EnteredDate DATETIME NULL,
+  GPSLatitude DECIMAL(18,10) NULL,
+  GPSLongitude DECIMAL(18,10) NULL,
+  OrderIndex INT NOT NULL DEFAULT 0
+);

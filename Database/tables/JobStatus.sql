@@ -1,0 +1,11 @@
+DROP TABLE IF EXISTS JobStatus;
+CREATE TABLE JobStatus (
+  JobStatusID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  JobStatusDescription VARCHAR(200) NOT NULL DEFAULT '',
+  OrderNo INT NOT NULL DEFAULT 0,
+  BackgroundColor INT NOT NULL DEFAULT 0,
+  FontColor INT NOT NULL DEFAULT 0,
+  RecordVersion INT NOT NULL DEFAULT 0
+);
+CREATE TRIGGER JobStatus_VersionInsert BEFORE INSERT ON JobStatus FOR EACH ROW SET NEW.RecordVersion = NEXTVAL(RecordVersionSeq);
+CREATE TRIGGER JobStatus_VersionUpdate BEFORE UPDATE ON JobStatus FOR EACH ROW SET NEW.RecordVersion = NEXTVAL(RecordVersionSeq);

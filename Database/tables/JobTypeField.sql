@@ -1,0 +1,12 @@
+DROP TABLE IF EXISTS JobTypeField;
+CREATE TABLE JobTypeField (
+  JobTypeFieldID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  JobTypeID INT NOT NULL,
+  CategoryName VARCHAR(200) NULL,
+  FieldName VARCHAR(200) NOT NULL DEFAULT '',
+  FieldTypeID INT NOT NULL DEFAULT 0,
+  OrderNo INT NOT NULL DEFAULT 0,
+  RecordVersion INT NOT NULL DEFAULT 0
+);
+CREATE TRIGGER JobTypeField_VersionInsert BEFORE INSERT ON JobTypeField FOR EACH ROW SET NEW.RecordVersion = NEXTVAL(RecordVersionSeq);
+CREATE TRIGGER JobTypeField_VersionUpdate BEFORE UPDATE ON JobTypeField FOR EACH ROW SET NEW.RecordVersion = NEXTVAL(RecordVersionSeq);

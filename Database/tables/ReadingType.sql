@@ -1,0 +1,9 @@
+DROP TABLE IF EXISTS ReadingType;
+CREATE TABLE ReadingType (
+  ReadingTypeID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  ReadingTypeDesc VARCHAR(200) NOT NULL DEFAULT '',
+  InActive TINYINT(1) NOT NULL DEFAULT 0,
+  RecordVersion INT NOT NULL DEFAULT 0
+);
+CREATE TRIGGER ReadingType_VersionInsert BEFORE INSERT ON ReadingType FOR EACH ROW SET NEW.RecordVersion = NEXTVAL(RecordVersionSeq);
+CREATE TRIGGER ReadingType_VersionUpdate BEFORE UPDATE ON ReadingType FOR EACH ROW SET NEW.RecordVersion = NEXTVAL(RecordVersionSeq);

@@ -1,0 +1,13 @@
+DROP TABLE IF EXISTS ServiceType;
+CREATE TABLE ServiceType (
+  ServiceTypeID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  ServiceTypeDesc VARCHAR(200) NOT NULL DEFAULT '',
+  ItemID VARCHAR(500) NULL,
+  ExpenseCode VARCHAR(500) NULL,
+  RevenueCode VARCHAR(500) NULL,
+  IsExpense TINYINT(1) NOT NULL DEFAULT 0,
+  InActive TINYINT(1) NOT NULL DEFAULT 0,
+  RecordVersion INT NOT NULL DEFAULT 0
+);
+CREATE TRIGGER ServiceType_VersionInsert BEFORE INSERT ON ServiceType FOR EACH ROW SET NEW.RecordVersion = NEXTVAL(RecordVersionSeq);
+CREATE TRIGGER ServiceType_VersionUpdate BEFORE UPDATE ON ServiceType FOR EACH ROW SET NEW.RecordVersion = NEXTVAL(RecordVersionSeq);

@@ -1,0 +1,23 @@
+DROP TABLE IF EXISTS SiteBuilding;
+CREATE TABLE SiteBuilding (
+  SiteBuildingID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  SiteID INT NOT NULL,
+  BuildingName VARCHAR(200) NOT NULL DEFAULT '',
+  BuildingCode VARCHAR(50) NULL,
+  BuildingClassID INT NULL,
+  ConstructionDate DATETIME NULL,
+  Address VARCHAR(500) NULL,
+  GPSLatitude DECIMAL(18,10) NULL,
+  GPSLongitude DECIMAL(18,10) NULL,
+  OwnerHoldsKey TINYINT(1) NOT NULL DEFAULT 0,
+  OperationHours VARCHAR(200) NULL,
+  AlarmPresent TINYINT(1) NOT NULL DEFAULT 0,
+  AlarmCode VARCHAR(50) NULL,
+  Asbestos TINYINT(1) NOT NULL DEFAULT 0,
+  BuildingPhoto LONGBLOB NULL,
+  PhotoCRC INT NOT NULL DEFAULT 0,
+  InActive TINYINT(1) NOT NULL DEFAULT 0,
+  RecordVersion INT NOT NULL DEFAULT 0
+);
+CREATE TRIGGER SiteBuilding_VersionInsert BEFORE INSERT ON SiteBuilding FOR EACH ROW SET NEW.RecordVersion = NEXTVAL(RecordVersionSeq);
+CREATE TRIGGER SiteBuilding_VersionUpdate BEFORE UPDATE ON SiteBuilding FOR EACH ROW SET NEW.RecordVersion = NEXTVAL(RecordVersionSeq);
