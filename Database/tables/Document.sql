@@ -10,5 +10,9 @@ CREATE TABLE Document (
   JobSurveyID INT NULL,
   JobSurveyDefectID INT NULL,
   CompanyContactID INT NULL,
-  SiteBuildingID INT NULL
+  SiteBuildingID INT NULL,
+  PurchaseOrderID INT NULL,
+  PurchaseInvoiceID INT NULL,
+  SaleInvoiceID INT NULL,
+  JobAdditionalCostID INT NULL
 );

@@ -17,5 +17,10 @@ CREATE TABLE JobAdditionalCost (
   CreditorCode VARCHAR(50) NULL,
   DebtorCode VARCHAR(50) NULL,
   InvoiceNo VARCHAR(20) NULL,
-  PurchaseOrderNo VARCHAR(17) NULL
+  PurchaseOrderNo VARCHAR(17) NULL,
+  Qty DECIMAL(18,2) NOT NULL DEFAULT 1,
+  MarkupPercent DECIMAL(18,2) NULL,
+  ServiceTypeID INT NULL,
+  PaymentTypeID INT NULL,
+  PettyCashClaimID INT NULL
 );

@@ -9,5 +9,6 @@ CREATE TABLE JobLabour (
   NormalMinute INT NOT NULL DEFAULT 0,
   OvertimeHour INT NOT NULL DEFAULT 0,
   OvertimeMinute INT NOT NULL DEFAULT 0,
-  FormNumber VARCHAR(50) NULL
+  FormNumber VARCHAR(50) NULL,
+  CostExTax DECIMAL(18,2) NULL
 );

@@ -1,0 +1,25 @@
+DROP TABLE IF EXISTS SaleInvoiceItem;
+CREATE TABLE SaleInvoiceItem (
+  SaleInvoiceItemID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  SaleInvoiceID INT NOT NULL,
+  ItemType VARCHAR(20) NULL,
+  ChargeTypeID INT NULL,
+  CompanyTenantID INT NULL,
+  StartDate DATETIME NULL,
+  EndDate DATETIME NULL,
+  Description VARCHAR(500) NULL,
+  LabourHours DECIMAL(18,2) NULL,
+  TotalExcGST DECIMAL(18,2) NOT NULL DEFAULT 0,
+  GSTAmount DECIMAL(18,2) NOT NULL DEFAULT 0,
+  TotalIncGST DECIMAL(18,2) NOT NULL DEFAULT 0,
+  ServiceTypeID INT NULL,
+  AccountID INT NULL,
+  TaxCodeID INT NULL,
+  Paid TINYINT(1) NOT NULL DEFAULT 0,
+  JobID INT NULL,
+  SiteID INT NULL,
+  BuildingSiteID INT NULL,
+  CompanyDepartmentID INT NULL,
+  BuildingClassID INT NULL,
+  KEY (SaleInvoiceID)
+);
