@@ -6,7 +6,7 @@ CREATE TABLE PurchaseInvoice (
   PurchaseInvoiceTypeID INT NOT NULL DEFAULT 1,
   SupplierCompanyID INT NOT NULL,
   InvoiceNo VARCHAR(20) NOT NULL,
-  InvoiceDate DATETIME NULL,
+  InvoiceDate DATETIME NOT NULL,
   PaymentDueDate DATETIME NULL,
   Amount DECIMAL(18,2) NOT NULL DEFAULT 0,
   AmountPaid DECIMAL(18,2) NOT NULL DEFAULT 0,

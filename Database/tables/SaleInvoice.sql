@@ -4,7 +4,7 @@ CREATE TABLE SaleInvoice (
   SaleInvoiceID INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
   SaleInvoiceTypeID INT NOT NULL DEFAULT 1,
   InvoiceNo VARCHAR(20) NOT NULL,
-  InvoiceDate DATETIME NULL,
+  InvoiceDate DATETIME NOT NULL,
   DueDate DATETIME NULL,
   CompanyID INT NULL,
   CompanyTenantID INT NULL,
