@@ -52,7 +52,9 @@ CREATE TABLE Job (
   WorkCompletedDate DATETIME NULL,
   Accepted TINYINT(1) NOT NULL DEFAULT 0,
   RejectedBy INT NULL,
-  RecordVersion BIGINT NOT NULL DEFAULT 0
+  RecordVersion BIGINT NOT NULL DEFAULT 0,
+  FixedPrice DECIMAL(19,4) NULL,
+  AW_ID INT NULL
 );
 CREATE TRIGGER Job_VersionInsert BEFORE INSERT ON Job FOR EACH ROW SET NEW.RecordVersion = NEXTVAL(RecordVersionSeq);
 CREATE TRIGGER Job_VersionUpdate BEFORE UPDATE ON Job FOR EACH ROW SET NEW.RecordVersion = NEXTVAL(RecordVersionSeq);
