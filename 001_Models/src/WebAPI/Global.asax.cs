@@ -20,7 +20,7 @@ namespace lorraTix
                 config.Routes.MapHttpRoute(
                     name: "DefaultApi",
                     routeTemplate: "api/{controller}/{id}",
-                    defaults: new { id = RouteParameter.Optional }
+                    defaults: new { action = "Get", id = RouteParameter.Optional }
                 );
             });
 
