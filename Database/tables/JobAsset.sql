@@ -11,6 +11,6 @@ CREATE TABLE JobAsset (
   GPSLongitude DECIMAL(18,10) NULL,
   OrderIndex INT NULL,
   IntervalID INT NULL,
-  `Interval` VARCHAR(50) NULL,
+  `Interval` DECIMAL(18,2) NULL,
   NoAccess TINYINT(1) NOT NULL DEFAULT 0
 );
