@@ -22,6 +22,9 @@ public class SafetyCheckTests
         var since = (await Backend.GetJson($"/lorraTix/api/SafetyCheck/SyncCheck/{version}")).GetProperty("SafetyChecks").EnumerateArray().ToList();
         Assert.Contains(since, c => c.GetProperty("SafetyCheckID").GetInt32() == 53002);
         Assert.DoesNotContain(since, c => c.GetProperty("SafetyCheckID").GetInt32() == 53001);
+
+        var fromStart = (await Backend.GetJson("/lorraTix/api/SafetyCheck/SyncCheck")).GetProperty("SafetyChecks").EnumerateArray();
+        Assert.Contains(fromStart, c => c.GetProperty("SafetyCheckID").GetInt32() == 53001);
     }
 
     [Fact]
@@ -43,6 +46,9 @@ public class SafetyCheckTests
         Assert.True(q.GetProperty("NoMustStop").GetBoolean());
         Assert.False(q.GetProperty("YesMustStop").GetBoolean());
         Assert.Equal(2, q.GetProperty("OrderIndex").GetInt32());
+
+        var fromStart = (await Backend.GetJson("/lorraTix/api/SafetyCheck/SyncQuestion")).GetProperty("SafetyCheckQuestions").EnumerateArray();
+        Assert.Contains(fromStart, q => q.GetProperty("SafetyCheckQuestionID").GetInt32() == 53001);
     }
 
     [Fact]
