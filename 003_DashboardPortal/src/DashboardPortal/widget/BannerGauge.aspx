@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="BannerGauge.aspx.cs" Inherits="WidgetGraph.BannerGauge" %>
