@@ -7,7 +7,7 @@ CREATE PROCEDURE Report_Widget_Sales(IN UserID INT, IN FromYear INT)
 BEGIN
     SELECT YEAR(si.InvoiceDate) AS Year, SUM(si.TotalIncGST) AS Total
     FROM SaleInvoice si
-    WHERE FromYear IS NULL OR YEAR(si.InvoiceDate) >= FromYear
+    WHERE si.Deleted = 0 AND (FromYear IS NULL OR YEAR(si.InvoiceDate) >= FromYear)
     GROUP BY YEAR(si.InvoiceDate)
     ORDER BY Year;
 END//
@@ -18,7 +18,7 @@ CREATE PROCEDURE Report_Widget_SalesByYear(IN Year INT)
 BEGIN
     SELECT MONTH(si.InvoiceDate) AS Month, SUM(si.TotalIncGST) AS Total
     FROM SaleInvoice si
-    WHERE YEAR(si.InvoiceDate) = Year
+    WHERE si.Deleted = 0 AND YEAR(si.InvoiceDate) = Year
     GROUP BY MONTH(si.InvoiceDate)
     ORDER BY Month;
 END//
