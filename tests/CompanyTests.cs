@@ -100,7 +100,7 @@ public class CompanyTests
     [Fact]
     public async Task UpdateCompanyAddress_changes_the_address()
     {
-        Address(20040, 20030, "Richmond");
+        Address(20040, 20041, "Richmond");
         var response = await Soap("UpdateCompanyAddress", Login + "<companyAddressID>20040</companyAddressID>" + AddressBody);
         Assert.Equal("Company address updated.", response.Value("message"));
         Assert.Equal("Kew", Scalar("SELECT Suburb FROM CompanyAddress WHERE CompanyAddressID = 20040"));
@@ -121,7 +121,7 @@ public class CompanyTests
     [Fact]
     public async Task UpdateCompanyContact_changes_the_contact()
     {
-        Contact(20060, 20050, "Old");
+        Contact(20060, 20061, "Old");
         var response = await Soap("UpdateCompanyContact", Login + "<companyContactID>20060</companyContactID>" + ContactBody);
         Assert.Equal("Company contact updated.", response.Value("message"));
         Assert.Equal("Brown", Scalar("SELECT LastName FROM CompanyContact WHERE CompanyContactID = 20060 AND FirstName = 'Jo'"));
@@ -143,7 +143,7 @@ public class CompanyTests
     [Fact]
     public async Task UpdateCompanyDebtor_changes_the_debtor()
     {
-        Tenant(20080, 20070, "Old", 0, 0);
+        Tenant(20080, 20081, "Old", 0, 0);
         var response = await Soap("UpdateCompanyDebtor", Login + "<companyDebtorID>20080</companyDebtorID>" + DebtorBody);
         Assert.Equal("true", response.Value("UpdateCompanyDebtorResult"));
         Assert.Equal("DR20070", Scalar("SELECT DebtorID FROM CompanyTenant WHERE CompanyTenantID = 20080 AND CompanyTenant = 'T20 Tenant'"));
