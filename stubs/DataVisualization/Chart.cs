@@ -237,26 +237,30 @@ namespace System.Web.UI.DataVisualization.Charting
                 top += size.Height + 2;
             }
 
+            // The legend: a pie's points, or the series when there are several.
+            Series first = Series.FirstOrDefault(s => s.Points.Count > 0);
+            bool pie = first != null && (first.ChartType == SeriesChartType.Pie || first.ChartType == SeriesChartType.Doughnut);
+            List<KeyValuePair<string, Color>> legend = pie
+                ? (first.IsVisibleInLegend ? first.Points.Select((p, i) => new KeyValuePair<string, Color>(Label(p), Palette[i % Palette.Length])).ToList() : new List<KeyValuePair<string, Color>>())
+                : Series.Count > 1 ? Series.Where(s => s.IsVisibleInLegend).Select(s => new KeyValuePair<string, Color>(s.Name, SeriesColor(s, Series.IndexOf(s)))).ToList() : new List<KeyValuePair<string, Color>>();
             float bottom = height - 4;
-            List<Series> legend = Series.Count > 1 ? Series.Where(s => s.IsVisibleInLegend).ToList() : new List<Series>();
             if (legend.Count > 0)
             {
                 float lineHeight = font.GetHeight(g) + 4;
                 bottom -= lineHeight;
                 float x = 8;
-                for (int i = 0; i < legend.Count; i++)
+                foreach (KeyValuePair<string, Color> item in legend)
                 {
-                    using (Brush brush = new SolidBrush(SeriesColor(legend[i], Series.IndexOf(legend[i]))))
+                    using (Brush brush = new SolidBrush(item.Value))
                         g.FillRectangle(brush, x, bottom + 3, 10, 10);
-                    g.DrawString(legend[i].Name, font, Brushes.Black, x + 13, bottom + 1);
-                    x += 13 + g.MeasureString(legend[i].Name, font).Width + 10;
+                    g.DrawString(item.Key, font, Brushes.Black, x + 13, bottom + 1);
+                    x += 13 + g.MeasureString(item.Key, font).Width + 10;
                 }
             }
 
             ChartArea chartArea = ChartAreas.Count > 0 ? ChartAreas[0] : new ChartArea();
             RectangleF plot = new RectangleF(6, top + 6, width - 16, bottom - top - 6);
-            Series first = Series.FirstOrDefault(s => s.Points.Count > 0);
-            if (first != null && (first.ChartType == SeriesChartType.Pie || first.ChartType == SeriesChartType.Doughnut))
+            if (pie)
                 DrawPie(g, first, plot, font, areas);
             else
                 DrawAxes(g, chartArea, plot, font, areas);
