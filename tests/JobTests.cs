@@ -25,7 +25,7 @@ public class JobTests
     }
 
     internal static void Job(int id, int site, int technician, int controlledBy = 0) =>
-        Exec("INSERT INTO Job (JobID, SiteID, IssuedToContactID, ControlledBy, IssuedToCompanyID, JobDesc) VALUES (@p0, @p1, @p2, NULLIF(@p3, 0), 40999, CONCAT('Job ', @p0))",
+        Exec("DELETE FROM Job WHERE JobID = @p0; INSERT INTO Job (JobID, SiteID, IssuedToContactID, ControlledBy, IssuedToCompanyID, JobDesc) VALUES (@p0, @p1, @p2, NULLIF(@p3, 0), 40999, CONCAT('Job ', @p0))",
             id, site, technician, controlledBy);
 
     static string Ids(XElement response, string row, string field) => string.Join(",", Rows(response, row).Select(r => Field(r, field)));
@@ -64,9 +64,9 @@ public class JobTests
         string Body(string csr) => $"<CSRNo>{csr}</CSRNo><jobNo>41020</jobNo><date>2026-03-01T10:00:00</date><serviceSummary>Serviced</serviceSummary>" +
             "<serviceDescription>Replaced filters</serviceDescription><furtherWorkRequired>true</furtherWorkRequired><furtherWorkDescription>Paint</furtherWorkDescription>" +
             "<workCompleted>true</workCompleted>" +
-            "<inventory><item xmlns=\"\"><name>Filter</name></item><item xmlns=\"\"><name>Belt</name></item></inventory>" +
-            "<labour><labour xmlns=\"\"><technicianid>43020</technicianid><date>2026-03-01T08:00:00</date><normalhour>2:30</normalhour><afterhour>0:00</afterhour></labour>" +
-            "<labour xmlns=\"\"><technicianid>43021</technicianid><date>2026-03-02T08:00:00</date><normalhour>1:00</normalhour><afterhour>1:15</afterhour></labour></labour>" +
+            "<inventory><inventory xmlns=\"\"><item><name>Filter</name></item><item><name>Belt</name></item></inventory></inventory>" +
+            "<labour><labours xmlns=\"\"><labour><technicianid>43020</technicianid><date>2026-03-01T08:00:00</date><normalhour>2:30</normalhour><afterhour>0:00</afterhour></labour>" +
+            "<labour><technicianid>43021</technicianid><date>2026-03-02T08:00:00</date><normalhour>1:00</normalhour><afterhour>1:15</afterhour></labour></labours></labour>" +
             $"<image>{Convert.ToBase64String(image)}</image>";
         var response = await Soap("MergeJob", Body("CSR-40002"));
         Assert.Equal("Job merged.", response.Value("message"));
@@ -100,7 +100,7 @@ public class JobTests
     [Fact]
     public async Task UpdateJobDefect_adds_then_updates_a_defect_listed_by_ListJobDefect()
     {
-        Clear(40004);
+        Clear(40004); Clear(49004);
         Job(41040, 40004, 43040);
         Job(41041, 49004, 43040);
         Exec("INSERT INTO JobAsset (JobAssetID, JobID, AssetID) VALUES (42040, 41040, 42049)");
@@ -113,7 +113,7 @@ public class JobTests
         var id = int.Parse(added.Value("newJobDefectID"));
         var updated = await Soap("UpdateJobDefect", Body(id, 42049, "Corroded flashing, north"));
         Assert.Equal(id.ToString(), updated.Value("newJobDefectID"));
-        Assert.Equal(1L, Scalar("SELECT Defect FROM JobAsset WHERE JobAssetID = 42040"));
+        Assert.True((bool)Scalar("SELECT Defect FROM JobAsset WHERE JobAssetID = 42040"));
 
         var list = await Soap("ListJobDefect", Login + "<siteList>40004</siteList><technicianID>43040</technicianID><controlledBy>0</controlledBy>");
         var row = Rows(list, "defect").Single();
