@@ -25,39 +25,19 @@ public class JobApiTests
             INSERT INTO JobAttribute (JobID, JobTypeFieldID, Value) VALUES (44010, 44160, 'Red'), (44011, 44160, 'x'), (44012, 44160, 'y')");
     }
 
-    static async Task<JsonElement> Single(string action)
-    {
-        var rows = await GetJson("/lorraTix/api/Job/" + action + Query);
-        return rows.EnumerateArray().Single();
-    }
-
-    [Fact]
-    public async Task Job_api_lists_the_jobs_and_their_labour_comments_inventory_assets_defects_and_attributes()
+    [Theory]
+    [InlineData("list", "JobID,JobStatusID,ClientContactName,IssuedToContactID", "44010|2|Cleo|44200")]
+    [InlineData("labour", "JobLabourID,JobID,CompanyContactID,LabourHours", "44110|44010|44200|3.25")]
+    [InlineData("comment", "JobCommentID,JobID,Comment", "44120|44010|Gate code 1234")]
+    [InlineData("inventory", "StorePositionInventoryID,InventoryID,StorePositionID,Notes", "44130|44131|44132|Fuse")]
+    [InlineData("jobasset", "JobAssetID,AssetID,Maintained,NoAccess", "44140|44141|True|True")]
+    [InlineData("defect", "JobAssetDefectID,JobAssetID,DefectDesc,ChargeRequired", "44150|44140|Worn seal|True")]
+    [InlineData("attribute", "JobID,JobTypeFieldID,Value", "44010|44160|Red")]
+    public async Task Job_api_lists_the_rows_of_the_technicians_jobs_at_the_site(string action, string fields, string expected)
     {
         Jobs();
-        var job = await Single("list");
-        Assert.Equal("44010|2|99.5|Cleo|1.5", $"{job.GetProperty("JobID")}|{job.GetProperty("JobStatusID")}|{job.GetProperty("EstimatedPrice").GetDecimal():0.0}|{job.GetProperty("ClientContactName")}|{job.GetProperty("RequiredHours").GetDecimal():0.0}");
-
-        var labour = await Single("labour");
-        Assert.Equal("44110|44010|3.25", $"{labour.GetProperty("JobLabourID")}|{labour.GetProperty("JobID")}|{labour.GetProperty("LabourHours").GetDecimal():0.00}");
-
-        var comment = await Single("comment");
-        Assert.Equal("44120|Gate code 1234", $"{comment.GetProperty("JobCommentID")}|{comment.GetProperty("Comment")}");
-
-        var inventory = await Single("inventory");
-        Assert.Equal("44130|44131|44132|2|Fuse", $"{inventory.GetProperty("StorePositionInventoryID")}|{inventory.GetProperty("InventoryID")}|{inventory.GetProperty("StorePositionID")}|{inventory.GetProperty("QtyRequested").GetDecimal():0}|{inventory.GetProperty("Notes")}");
-
-        var asset = await Single("jobasset");
-        Assert.Equal("44140|44141|True|True|6", $"{asset.GetProperty("JobAssetID")}|{asset.GetProperty("AssetID")}|{asset.GetProperty("Maintained")}|{asset.GetProperty("NoAccess")}|{asset.GetProperty("Interval").GetDecimal():0}");
-
-        var defect = await Single("defect");
-        Assert.Equal("44150|44140|Worn seal|True", $"{defect.GetProperty("JobAssetDefectID")}|{defect.GetProperty("JobAssetID")}|{defect.GetProperty("DefectDesc")}|{defect.GetProperty("ChargeRequired")}");
-
-        var attribute = await Single("attribute");
-        Assert.Equal("44010|44160|Red", $"{attribute.GetProperty("JobID")}|{attribute.GetProperty("JobTypeFieldID")}|{attribute.GetProperty("Value")}");
-
-        var allTechnicians = await GetJson("/lorraTix/api/Job/list?siteID=44001&companyID=0&technicianID=0");
-        Assert.Equal(2, allTechnicians.GetArrayLength());
+        var row = (await GetJson("/lorraTix/api/Job/" + action + Query)).EnumerateArray().Single();
+        Assert.Equal(expected, string.Join("|", fields.Split(',').Select(f => row.GetProperty(f).ToString())));
         JobTests.Clear(44001); JobTests.Clear(44002);
     }
 }

@@ -61,7 +61,7 @@ public class JobTests
         Clear(40002);
         Job(41020, 40002, 43020);
         var image = new byte[] { 255, 216, 255, 224, 1, 2 };
-        string Body(string csr) => $"<CSRNo>{csr}</CSRNo><jobNo>41020</jobNo><date>2026-03-01T10:00:00</date><serviceSummary>Serviced</serviceSummary>" +
+        string Body(string csr, int job = 41020) => $"<CSRNo>{csr}</CSRNo><jobNo>{job}</jobNo><date>2026-03-01T10:00:00</date><serviceSummary>Serviced</serviceSummary>" +
             "<serviceDescription>Replaced filters</serviceDescription><furtherWorkRequired>true</furtherWorkRequired><furtherWorkDescription>Paint</furtherWorkDescription>" +
             "<workCompleted>true</workCompleted>" +
             "<inventory><inventory xmlns=\"\"><item><name>Filter</name></item><item><name>Belt</name></item></inventory></inventory>" +
@@ -75,9 +75,9 @@ public class JobTests
         Assert.Equal(image, (byte[])Scalar("SELECT Document FROM Document WHERE JobID = 41020 AND DocumentName = 'CSR-40002.jpg'"));
         Assert.Equal("Serviced|Replaced filters|1|Paint|1|2026-03-02 08:00:00", Scalar("SELECT CONCAT_WS('|', ServiceSummary, ServiceDetail, FurtherWorkRequired, FurtherWorkDescription, WorkCompleted, WorkCompletedDate) FROM Job WHERE JobID = 41020"));
 
-        var empty = await Soap("MergeJob", Body(""));
+        var empty = await Soap("MergeJob", Body(" ", 0));
         Assert.Equal("false", empty.Value("MergeJobResult"));
-        Assert.StartsWith("CSR number is empty", empty.Value("message"));
+        Assert.Equal("CSR number is empty\nJob number is empty\n", empty.Value("message"));
         Clear(40002);
     }
 
@@ -92,9 +92,9 @@ public class JobTests
         Assert.NotNull(id);
         Assert.Equal(new byte[] { 1, 2, 3 }, (byte[])Scalar("SELECT Document FROM Document WHERE CompanyContactID = 43030 AND DocumentName = @p0", $"Leave_{id}.jpg"));
 
-        var neither = await Soap("AddTimesheet", Body(0));
+        var neither = await Soap("AddTimesheet", "<technicianID>0</technicianID><normalHour>1</normalHour><afterHour>0</afterHour><leaveTypeID>0</leaveTypeID><overheadID>0</overheadID>");
         Assert.Equal("false", neither.Value("AddTimesheetResult"));
-        Assert.StartsWith("LeaveTypeID and OverheadID is empty", neither.Value("message"));
+        Assert.Equal("Technician ID is empty\nDate is empty\nLeaveTypeID and OverheadID is empty. Please specify either a leaveTypeID or an OverheadeID\n", neither.Value("message"));
     }
 
     [Fact]
@@ -120,8 +120,8 @@ public class JobTests
         Assert.Equal(new[] { id.ToString(), "42040", "42049", "Corroded flashing, north", "Roof", "True", "41040" },
             new[] { "jobassetdefectid", "jobassetid", "assetid", "defectdesc", "location", "chargerequired", "jobid" }.Select(f => Field(row, f)));
 
-        var noAsset = await Soap("UpdateJobDefect", Body(0, 0, "x"));
-        Assert.StartsWith("Asset ID is empty", noAsset.Value("message"));
+        var noAsset = await Soap("UpdateJobDefect", Login + "<jobID>41040</jobID><jobAssetID>0</jobAssetID><assetID>0</assetID>");
+        Assert.Equal("Asset ID is empty\nJob Asset ID is empty\n", noAsset.Value("message"));
         Clear(40004); Clear(49004);
     }
 
@@ -235,7 +235,7 @@ public class JobTests
         var attribute = Rows(list, "attribute").Single();
         Assert.Equal("41090|42090|Green", Field(attribute, "jobid") + "|" + Field(attribute, "jobtypefieldid") + "|" + Field(attribute, "value"));
 
-        Assert.StartsWith("Job type field id is empty", (await Soap("UpdateJobAttribute", Login + "<jobID>41090</jobID><jobTypeFieldID>0</jobTypeFieldID><value>x</value>")).Value("message"));
+        Assert.Equal("Job id is empty\nJob type field id is empty\n", (await Soap("UpdateJobAttribute", Login + "<jobID>0</jobID><jobTypeFieldID>0</jobTypeFieldID><value>x</value>")).Value("message"));
         Clear(40009);
     }
 
@@ -251,7 +251,7 @@ public class JobTests
         var item = Rows(list, "inventory").Single();
         Assert.Equal("41100|42100|42101|3.00|43100|Van stock", string.Join("|", new[] { "jobid", "inventoryid", "storepositionid", "qty", "createdby", "note" }.Select(f => Field(item, f))));
 
-        Assert.StartsWith("Inventory ID is empty", (await Soap("AddJobInventory", Body(41100, 0))).Value("message"));
+        Assert.Equal("Job ID is empty\nInventory ID is empty\n", (await Soap("AddJobInventory", Body(0, 0))).Value("message"));
         Clear(40010);
     }
 
@@ -269,7 +269,7 @@ public class JobTests
         Assert.Equal("42110|41110|42119|True|False|3.00", string.Join("|", new[] { "jobassetid", "jobid", "assetid", "maintained", "defect", "interval" }.Select(f => Field(asset, f))));
         Assert.Equal(-33.5m, Convert.ToDecimal(Field(asset, "gpslatitude")));
 
-        Assert.StartsWith("Job Asset ID is empty", (await Soap("UpdateJobAsset", Body(0))).Value("message"));
+        Assert.Equal("Job ID is empty\nJob Asset ID is empty\n", (await Soap("UpdateJobAsset", Body(0).Replace("<jobID>41110</jobID>", "<jobID>0</jobID>"))).Value("message"));
         Clear(40011);
     }
 
@@ -284,7 +284,7 @@ public class JobTests
         var labour = Rows(list, "labour").Single();
         Assert.Equal("41120|43120|4.50", Field(labour, "jobid") + "|" + Field(labour, "companycontactid") + "|" + Field(labour, "labourhours"));
 
-        Assert.StartsWith("Technician ID is empty", (await Soap("AddLabour", Body(0))).Value("message"));
+        Assert.Equal("Job ID is empty\nTechnician ID is empty\n", (await Soap("AddLabour", Body(0).Replace("<jobID>41120</jobID>", "<jobID>0</jobID>"))).Value("message"));
         Clear(40012);
     }
 
@@ -309,8 +309,10 @@ public class JobTests
         Assert.Equal("Job cost removed successfully.", (await Soap("RemoveJobCost", Login + $"<jobAdditonalCostID>{cost}</jobAdditonalCostID>")).Value("message"));
         Assert.Equal(1L, Scalar("SELECT COUNT(*) FROM JobAdditionalCost WHERE JobID = 41130"));
 
-        Assert.Contains("Ref id and item ref code can not both be empty", (await Soap("MergeJobCost", Cost("Parts", 0, ""))).Value("message"));
-        Assert.StartsWith("Ref id is empty", (await Soap("MergeJobCharge", Charge(0))).Value("message"));
+        Assert.Equal("Job id is empty\nDescription is empty\nRef id and item ref code can not both be empty\n",
+            (await Soap("MergeJobCost", Cost(" ", 0, "").Replace("<jobID>41130</jobID>", "<jobID>0</jobID>"))).Value("message"));
+        Assert.Equal("Job id is empty\nDescription is empty\nRef id is empty\n",
+            (await Soap("MergeJobCharge", Charge(0).Replace("<jobID>41130</jobID>", "<jobID>0</jobID>").Replace("Call out", " "))).Value("message"));
         Assert.StartsWith("Job additional cost id is empty", (await Soap("RemoveJobCost", Login + "<jobAdditonalCostID>0</jobAdditonalCostID>")).Value("message"));
         Clear(40013);
     }
