@@ -5,6 +5,7 @@ namespace Tests;
 
 /// <summary>lorraTix's Job controller: the jobs of a site and what is recorded on them, for a company and technician.
 /// Ids 44000-44999 (site 44001, jobs 44010.., other rows 44100.., contacts 44200..).</summary>
+[Collection("Jobs")]
 public class JobApiTests
 {
     const string Query = "?siteID=44001&companyID=40999&technicianID=44200";

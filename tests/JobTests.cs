@@ -5,6 +5,7 @@ namespace Tests;
 
 /// <summary>QuavaDex's job web methods: jobs, labour, inventory, comments, documents, assets, defects, attributes, costs and timesheets.
 /// Ids 40000-44999: test k uses site 40000+k, jobs 41000+10k.., other rows 42000+10k.., contacts 43000+10k...</summary>
+[Collection("Jobs")]
 public class JobTests
 {
     const string Login = "<username>tech</username><password>pw</password>";

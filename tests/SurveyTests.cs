@@ -6,6 +6,7 @@ namespace Tests;
 
 /// <summary>Surveys: QuavaDex's job survey web methods and GetSurveyData, and lorraTix's Survey controller.
 /// Ids 45000-49999: test k uses site 45000+k, jobs 46000+10k.., other rows 47000+10k.., contacts 48000+10k...</summary>
+[Collection("Jobs")]
 public class SurveyTests
 {
     const string Login = "<username>tech</username><password>pw</password>";
@@ -24,7 +25,7 @@ public class SurveyTests
 
     /// <summary>A survey job at a site for a technician, with survey id = job id + 1000000, completed that many days ago (null: open).</summary>
     static void SurveyJob(int id, int site, int technician, int? completedDaysAgo = null) =>
-        Exec(@"INSERT INTO Job (JobID, SiteID, IssuedToContactID, IssuedToCompanyID, JobDesc, SurveyID, SurveyDefectCostID, JobStartDate, CompletedDate)
+        Exec(@"DELETE FROM Job WHERE JobID = @p0; INSERT INTO Job (JobID, SiteID, IssuedToContactID, IssuedToCompanyID, JobDesc, SurveyID, SurveyDefectCostID, JobStartDate, CompletedDate)
             VALUES (@p0, @p1, @p2, 48999, CONCAT('Survey ', @p0), @p0 + 1000000, 7, '2026-04-01', NOW() - INTERVAL @p3 DAY)", id, site, technician, completedDaysAgo);
 
     /// <summary>A question of a job's survey, with one answer and one defect (ids question, question+1, question+2).</summary>
