@@ -9,10 +9,6 @@ public class AccountTests
 {
     const string Login = "<username>office</username><password>secret</password>";
 
-    static IEnumerable<XElement> Rows(XElement response, string name) => response.Descendants().Where(e => e.Name.LocalName == name);
-
-    static string Field(XElement row, string name) => row.Elements().First(e => e.Name.LocalName == name).Value;
-
     static XElement Row(XElement response, string name, string key, int id) => Rows(response, name).Single(r => Field(r, key) == id.ToString());
 
     static void Put(string table, string sql, int id) => Exec($"DELETE FROM {table} WHERE {table}ID = @p0; {sql}", id);

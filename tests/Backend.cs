@@ -31,6 +31,15 @@ public static class Backend
     /// <summary>A child of a SOAP response (Result, message, ...), as text.</summary>
     public static string Value(this XElement response, string name) => (string)response.Element(Ns + name);
 
+    /// <summary>The elements of a SOAP answer with that local name, at any depth.</summary>
+    public static IEnumerable<XElement> Rows(XElement response, string name) => response.Descendants().Where(e => e.Name.LocalName == name);
+
+    /// <summary>The text of a row's child element with that local name.</summary>
+    public static string Field(XElement row, string name) => row.Elements().First(e => e.Name.LocalName == name).Value;
+
+    /// <summary>The item of a JSON list whose key has that id.</summary>
+    public static JsonElement Find(JsonElement list, string key, int id) => list.EnumerateArray().Single(e => e.GetProperty(key).GetInt32() == id);
+
     /// <summary>Sends a request with an optional JSON body; returns the response, failing on a server error.</summary>
     public static async Task<HttpResponseMessage> Send(HttpMethod method, string path, object json = null)
     {

@@ -24,12 +24,6 @@ public class CompanyTests
 
     static int Version(string table, string key, int id) => Convert.ToInt32(Scalar($"SELECT RecordVersion FROM {table} WHERE {key} = @p0", id));
 
-    static IEnumerable<XElement> Rows(XElement response, string name) => response.Descendants().Where(e => e.Name.LocalName == name);
-
-    static string Field(XElement row, string name) => row.Elements().First(e => e.Name.LocalName == name).Value;
-
-    static JsonElement Find(JsonElement list, string key, int id) => list.EnumerateArray().Single(e => e.GetProperty(key).GetInt32() == id);
-
     [Fact]
     public async Task ListCompany_returns_the_companies()
     {

@@ -11,12 +11,6 @@ public class InvoiceTests
 {
     const string Login = "<username>office</username><password>secret</password>";
 
-    static IEnumerable<XElement> Rows(XElement response, string name) => response.Descendants().Where(e => e.Name.LocalName == name);
-
-    static XElement Child(XElement row, string name) => row.Elements().First(e => e.Name.LocalName == name);
-
-    static string Field(XElement row, string name) => Child(row, name).Value;
-
     static void Supplier(int id, string vendor) =>
         Exec("DELETE FROM Company WHERE CompanyID = @p0; INSERT INTO Company (CompanyID, CompanyName, VendorID, IsSupplier, TaxCodeLinkID) VALUES (@p0, 'T30 Supplier', @p1, 1, 'T30-GST')", id, vendor);
 
@@ -37,8 +31,6 @@ public class InvoiceTests
 
     static void SaleItem(int id, int invoice, string description) =>
         Exec("DELETE FROM SaleInvoiceItem WHERE SaleInvoiceItemID = @p0; INSERT INTO SaleInvoiceItem (SaleInvoiceItemID, SaleInvoiceID, Description, TotalExcGST, GSTAmount, TotalIncGST) VALUES (@p0, @p1, @p2, 50, 5, 55)", id, invoice, description);
-
-    static JsonElement Find(JsonElement list, string key, int id) => list.EnumerateArray().Single(e => e.GetProperty(key).GetInt32() == id);
 
     static bool Has(JsonElement list, string key, int id) => list.EnumerateArray().Any(e => e.GetProperty(key).GetInt32() == id);
 
@@ -82,7 +74,7 @@ public class InvoiceTests
         var order = Rows(response, "purchaseorder").Single();
         Assert.Equal("T30-PO10", Field(order, "purchaseorderno"));
         Assert.Equal("Sent", Field(order, "purchaseorderstatus"));
-        Assert.Equal("30010", Child(order, "purchaseorderstatus").Attribute("id").Value);
+        Assert.Equal("30010", Rows(order, "purchaseorderstatus").First().Attribute("id").Value);
         var items = Rows(order, "item").ToList();
         Assert.Equal(new[] { "Copper pipe", "Elbow" }, items.Select(i => Field(i, "description")));
         Assert.Equal("100.00 10.00 110.00 T30-INV10", string.Join(" ", new[] { "netcost", "costgst", "grosscost", "invoiceno" }.Select(n => Field(items[0], n))));

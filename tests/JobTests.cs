@@ -10,10 +10,6 @@ public class JobTests
 {
     const string Login = "<username>tech</username><password>pw</password>";
 
-    static IEnumerable<XElement> Rows(XElement response, string name) => response.Descendants().Where(e => e.Name.LocalName == name);
-
-    static string Field(XElement row, string name) => row.Elements().First(e => e.Name.LocalName == name).Value;
-
     /// <summary>Removes the jobs of a site with everything recorded on them.</summary>
     internal static void Clear(int site)
     {

@@ -11,10 +11,6 @@ public class SurveyTests
 {
     const string Login = "<username>tech</username><password>pw</password>";
 
-    static IEnumerable<XElement> Rows(XElement response, string name) => response.Descendants().Where(e => e.Name.LocalName == name);
-
-    static string Field(XElement row, string name) => row.Elements().First(e => e.Name.LocalName == name).Value;
-
     static void Clear(int site)
     {
         const string surveys = "(SELECT s.JobSurveyID FROM JobSurvey s JOIN Job j ON j.JobID = s.JobID WHERE j.SiteID = @p0)";

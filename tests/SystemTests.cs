@@ -15,8 +15,6 @@ public class SystemTests
         return html;
     }
 
-    static JsonElement Item(JsonElement list, string key, int id) => list.EnumerateArray().Single(e => e.GetProperty(key).GetInt32() == id);
-
     static async Task<JsonElement> Json(HttpResponseMessage response) => JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement;
 
     [Fact]
@@ -33,8 +31,8 @@ public class SystemTests
         var first = Convert.ToInt32(Scalar("SELECT RecordVersion FROM DeletedRecord WHERE TableName = 'SystemTests' AND RecordID = 74000"));
 
         var all = (await GetJson("/lorraTix/api/System/DeletedRecord")).GetProperty("DeletedRecords");
-        Assert.Equal(first, Item(all, "RecordID", 74000).GetProperty("RecordVersion").GetInt32());
-        Assert.Equal("SystemTests", Item(all, "RecordID", 74001).GetProperty("TableName").GetString());
+        Assert.Equal(first, Find(all, "RecordID", 74000).GetProperty("RecordVersion").GetInt32());
+        Assert.Equal("SystemTests", Find(all, "RecordID", 74001).GetProperty("TableName").GetString());
 
         var since = await GetJson("/lorraTix/api/System/DeletedRecord/" + first);
         var records = since.GetProperty("DeletedRecords").EnumerateArray().Select(e => e.GetProperty("RecordID").GetInt32()).ToList();
