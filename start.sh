@@ -59,12 +59,10 @@ http {
 }
 EOF
   nginx -c "$RUN/nginx.conf"
-  # The first request of each part compiles its pages: wait for them.
-  for path in /QuavaDex/QuavaDex.asmx; do
-    for _ in $(seq 1 120); do
-      curl -s -o /dev/null -w '%{http_code}' "http://127.0.0.1:$PORT$path" | grep -q 200 && break
-      sleep 1
-    done
+  # Wait until the web server answers (its first request compiles the page).
+  for _ in $(seq 1 120); do
+    curl -s -o /dev/null -w '%{http_code}' "http://127.0.0.1:$PORT/QuavaDex/QuavaDex.asmx" | grep -q 200 && break
+    sleep 1
   done
 }
 
