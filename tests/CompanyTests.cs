@@ -200,6 +200,14 @@ public class CompanyTests
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         Assert.Equal("Contact updated", response.ReasonPhrase);
         Assert.Equal("Lea Jones lea@example.com", Scalar("SELECT CONCAT(FirstName, ' ', LastName, ' ', EmailAddress) FROM CompanyContact WHERE CompanyContactID = 20120"));
+        // a link id not known yet creates a contact with no company, which the contact sync still lists
+        Exec("DELETE FROM CompanyContact WHERE LinkID = 'T20-LINK-NEW'");
+        response = await Send(HttpMethod.Put, "/lorraTix/api/Company/Contact", new { FirstName = "Noa", LastName = "Ray", Email = "noa@example.com", LinkID = "T20-LINK-NEW" });
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        var id = Convert.ToInt32(Scalar("SELECT CompanyContactID FROM CompanyContact WHERE LinkID = 'T20-LINK-NEW'"));
+        var row = Find(await GetJson("/lorraTix/api/Company/contact/0"), "CompanyContactID", id);
+        Assert.Equal("Noa Ray", row.GetProperty("ContactName").GetString());
+        Assert.Equal(0, row.GetProperty("CompanyID").GetInt32());
     }
 
     [Fact]
@@ -235,5 +243,11 @@ public class CompanyTests
         var version = Version("CompanyContact", "CompanyContactID", 20140);
         row = Find(await GetJson($"/lorraTix/api/Supplier/SyncSupplier/{version - 1}"), "CompanyID", 20140);
         Assert.Equal("Inv", row.GetProperty("Contacts")[0].GetProperty("FirstName").GetString());
+        // a changed invoice contact brings its supplier back into the sync
+        var response = await Soap("UpdateCompanyContact", Login + "<companyContactID>20141</companyContactID><title/><firstname>Inv</firstname><lastname>Smith</lastname><phone/><mobile/><fax/><email>ap@example.com</email>");
+        Assert.Equal("true", response.Value("UpdateCompanyContactResult"));
+        version = Version("CompanyContact", "CompanyContactID", 20141);
+        row = Find(await GetJson($"/lorraTix/api/Supplier/SyncSupplier/{version - 1}"), "CompanyID", 20140);
+        Assert.Equal("ap@example.com", row.GetProperty("Contacts")[0].GetProperty("Email").GetString());
     }
 }

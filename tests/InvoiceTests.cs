@@ -78,6 +78,8 @@ public class InvoiceTests
         var items = Rows(order, "item").ToList();
         Assert.Equal(new[] { "Copper pipe", "Elbow" }, items.Select(i => Field(i, "description")));
         Assert.Equal("100.00 10.00 110.00 T30-INV10", string.Join(" ", new[] { "netcost", "costgst", "grosscost", "invoiceno" }.Select(n => Field(items[0], n))));
+        response = await Soap("GetPurchaseOrder", Login + "<purchaseOrderID>0</purchaseOrderID><purchaseOrderNumber>T30-PO10</purchaseOrderNumber>");
+        Assert.Equal(new[] { "Copper pipe", "Elbow" }, Rows(response, "item").Select(i => Field(i, "description")));
     }
 
     [Fact]
@@ -169,6 +171,8 @@ public class InvoiceTests
         var invoice = Rows(response, "purchaseinvoice").Single();
         Assert.Equal("T30-INV130 110.00 30130", string.Join(" ", new[] { "invoiceno", "amount", "suppliercompanyid" }.Select(n => Field(invoice, n))));
         Assert.Equal("T30-PO130", Field(Rows(invoice, "item").Single(), "purchaseorderno"));
+        response = await Soap("GetPurchaseInvoice", Login + "<purchaseInvoiceID>0</purchaseInvoiceID><creditorCode>T30-CR130</creditorCode><invoiceNumber>T30-INV130</invoiceNumber>");
+        Assert.Equal("T30-PO130", Field(Rows(response, "item").Single(), "purchaseorderno"));
         response = await Soap("GetPurchaseInvoice", Login + "<purchaseInvoiceID>0</purchaseInvoiceID><creditorCode></creditorCode><invoiceNumber></invoiceNumber>");
         Assert.Contains("Purchase Invoice ID and Invoice Number can not both be empty", response.Value("message"));
     }
@@ -210,6 +214,12 @@ public class InvoiceTests
         Assert.Equal("true", response.Value("ListSalesInvoiceResult"));
         var row = Rows(response, "salesinvoice").Single(r => Field(r, "saleinvoiceid") == "30200");
         Assert.Equal("T30-SI200 110.00 DR30200", string.Join(" ", new[] { "invoiceno", "total", "debtorcode" }.Select(n => Field(row, n))));
+        // a status id of -1 lists every status, another only that status
+        Sale(30201, "T30-SI201", "; UPDATE SaleInvoice SET SaleInvoiceStatusID = 30201 WHERE SaleInvoiceID = @p0");
+        response = await Soap("ListSalesInvoice", Login + "<startDate>2025-04-01T00:00:00</startDate><endDate>2025-04-30T00:00:00</endDate><statusID>-1</statusID>");
+        Assert.Equal(new[] { "30200", "30201" }, Rows(response, "salesinvoice").Select(r => Field(r, "saleinvoiceid")).Where(i => i is "30200" or "30201").Order());
+        response = await Soap("ListSalesInvoice", Login + "<startDate>2025-04-01T00:00:00</startDate><endDate>2025-04-30T00:00:00</endDate><statusID>30201</statusID>");
+        Assert.Equal("30201", Field(Rows(response, "salesinvoice").Single(), "saleinvoiceid"));
     }
 
     [Fact]

@@ -76,6 +76,9 @@ namespace QuavaDex
                         // iterate all the data in reader.
                         while (sr.Read())
                         {
+                            // Keep the id of the order found, for its items.
+                            purchaseOrderID = Convert.ToInt32(sr["PurchaseOrderID"]);
+
                             // Create the purchase order id node.
                             XmlElement node = doc.CreateElement("purchaseorderid");
                             node.InnerText = sr["PurchaseOrderID"].ToString();
@@ -638,6 +641,9 @@ namespace QuavaDex
                         // iterate all the data in reader.
                         while (sr.Read())
                         {
+                            // Keep the id of the invoice found, for its items.
+                            purchaseInvoiceID = Convert.ToInt32(sr["PurchaseInvoiceID"]);
+
                             // Create the purchase invoice id node.
                             XmlElement node = doc.CreateElement("purchaseinvoiceid");
                             node.InnerText = sr["PurchaseInvoiceID"].ToString();

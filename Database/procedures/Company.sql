@@ -196,7 +196,7 @@ END//
 DROP PROCEDURE IF EXISTS WebService_List_CompanyContact//
 CREATE PROCEDURE WebService_List_CompanyContact(IN Version INT)
 BEGIN
-  SELECT cc.CompanyContactID, cc.CompanyID, TRIM(CONCAT(IFNULL(cc.FirstName, ''), ' ', IFNULL(cc.LastName, ''))) AS ContactName,
+  SELECT cc.CompanyContactID, IFNULL(cc.CompanyID, 0) AS CompanyID, TRIM(CONCAT(IFNULL(cc.FirstName, ''), ' ', IFNULL(cc.LastName, ''))) AS ContactName,
          cc.IsController, cc.UserID, cc.IsActive, cc.RecordVersion
   FROM CompanyContact cc
   WHERE cc.RecordVersion > IFNULL(Version, 0)
@@ -242,7 +242,7 @@ BEGIN
   CALL WebService_Debtor_GetByVersion(0);
 END//
 
--- Suppliers with their first address and main contact
+-- Suppliers with their first address and main contact; a change to any of their contacts (the invoice contacts among them) counts
 DROP PROCEDURE IF EXISTS WebService_Supplier_GetByVersion//
 CREATE PROCEDURE WebService_Supplier_GetByVersion(IN Version INT)
 BEGIN
@@ -257,7 +257,8 @@ BEGIN
     (SELECT cc2.CompanyContactID FROM CompanyContact cc2 WHERE cc2.CompanyID = c.CompanyID
      ORDER BY cc2.MainContact DESC, cc2.CompanyContactID LIMIT 1)
   WHERE c.IsSupplier = 1
-    AND GREATEST(c.RecordVersion, IFNULL(a.RecordVersion, 0), IFNULL(cc.RecordVersion, 0)) > IFNULL(Version, 0)
+    AND GREATEST(c.RecordVersion, IFNULL(a.RecordVersion, 0),
+      IFNULL((SELECT MAX(cc3.RecordVersion) FROM CompanyContact cc3 WHERE cc3.CompanyID = c.CompanyID), 0)) > IFNULL(Version, 0)
   ORDER BY c.CompanyName, c.CompanyID;
 END//
 

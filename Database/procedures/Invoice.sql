@@ -305,7 +305,7 @@ BEGIN
   WHERE si.Deleted = 0
     AND (StartDate IS NULL OR si.InvoiceDate >= StartDate)
     AND (EndDate IS NULL OR si.InvoiceDate < EndDate + INTERVAL 1 DAY)
-    AND (StatusID IS NULL OR si.SaleInvoiceStatusID = StatusID)
+    AND (IFNULL(StatusID, -1) = -1 OR si.SaleInvoiceStatusID = StatusID)
   ORDER BY si.InvoiceDate, si.SaleInvoiceID;
 END//
 
