@@ -29,6 +29,7 @@ public class AccountTests
     {
         Exec("DELETE FROM Account WHERE AccountCode = 'T21-1010'");
         var body = Login + "<accountCode>T21-1010</accountCode><accountDescription>Freight</accountDescription>";
+        await Refused("CreateAccount", body.Replace(Login, WrongLogin));
         var response = await Soap("CreateAccount", body);
         Assert.Equal("Account created.", response.Value("message"));
         Assert.Equal("Freight", Scalar("SELECT AccountDescription FROM Account WHERE AccountCode = 'T21-1010'"));
@@ -119,6 +120,7 @@ public class AccountTests
     public async Task UpdateWebServiceStatus_records_the_status()
     {
         Exec("DELETE FROM IntegrationStatus WHERE FormCaption = 'T21 Form'");
+        await Refused("UpdateWebServiceStatus", WrongLogin + "<formCaption>T21 Form</formCaption><actionName>Create</actionName><recordID>21600</recordID><result>1</result>");
         var response = await Soap("UpdateWebServiceStatus", Login + "<formCaption>T21 Form</formCaption><actionName>Create</actionName><recordID>21600</recordID><result>1</result>");
         Assert.Equal("true", response.Value("UpdateWebServiceStatusResult"));
         Assert.Equal(1, Convert.ToInt32(Scalar("SELECT Result FROM IntegrationStatus WHERE FormCaption = 'T21 Form' AND ActionName = 'Create' AND RecordID = 21600")));

@@ -16,6 +16,20 @@ public static class Backend
     public static readonly XNamespace Ns = "http://services.example/QuavaDex/";
     public static readonly HttpClient Http = new(new HttpClientHandler { AllowAutoRedirect = false }) { Timeout = TimeSpan.FromSeconds(100) };
 
+    /// <summary>A user's name with a password that is not its own.</summary>
+    public const string WrongLogin = "<username>office</username><password>not-secret</password>";
+
+    /// <summary>The users that the tests log in to QuavaDex as.</summary>
+    static Backend() => Exec("INSERT IGNORE INTO sa_User (UserName, Password) VALUES ('office', 'secret'), ('u', 'p'), ('tech', 'pw'), ('app', 'pw')");
+
+    /// <summary>Calls a web method with WrongLogin's credentials in the body: it must refuse with the login's error.</summary>
+    public static async Task Refused(string method, string body)
+    {
+        var response = await Soap(method, body);
+        Assert.Equal("false", response.Value(method + "Result"));
+        Assert.Equal("Invalid user name or password", response.Value("message"));
+    }
+
     /// <summary>Calls a QuavaDex web method over SOAP 1.1; body holds the parameter elements; returns the method's Response element.</summary>
     public static async Task<XElement> Soap(string method, string body)
     {

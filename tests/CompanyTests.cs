@@ -28,6 +28,7 @@ public class CompanyTests
     public async Task ListCompany_returns_the_companies()
     {
         Company(20001, "T20 List Co", "CR20001");
+        await Refused("ListCompany", WrongLogin);
         var response = await Soap("ListCompany", Login);
         Assert.Equal("true", response.Value("ListCompanyResult"));
         var row = Rows(response, "company").Single(r => Field(r, "companyid") == "20001");
@@ -42,6 +43,7 @@ public class CompanyTests
         Address(20010, 20010, "Richmond");
         Contact(20010, 20010, "Ann");
         Tenant(20010, 20010, "Shop 1", 20010, 20010);
+        await Refused("GetCompany", WrongLogin + "<companyID>20010</companyID>");
         var response = await Soap("GetCompany", Login + "<companyID>20010</companyID>");
         Assert.Equal("true", response.Value("GetCompanyResult"));
         var company = Rows(response, "company").Single(e => e.Elements().Any(c => c.Name.LocalName == "companyid"));
@@ -70,6 +72,7 @@ public class CompanyTests
     {
         Company(20021, "T20 Old Name");
         var body = "<name>T20 New Name</name><phone>1</phone><fax/><email/><url/><abn/><acn/><creditorCode>CR20021</creditorCode><bank/><accountName/><bsbNumber/><accountNumber/><statusID>2</statusID>";
+        await Refused("UpdateCompany", WrongLogin + "<companyID>20021</companyID>" + body.Replace("New", "Other"));
         var response = await Soap("UpdateCompany", Login + "<companyID>20021</companyID>" + body);
         Assert.Equal("true", response.Value("UpdateCompanyResult"));
         Assert.Equal("Company updated.", response.Value("message"));
@@ -95,6 +98,7 @@ public class CompanyTests
     public async Task UpdateCompanyAddress_changes_the_address()
     {
         Address(20040, 20041, "Richmond");
+        await Refused("UpdateCompanyAddress", WrongLogin + "<companyAddressID>20040</companyAddressID>" + AddressBody);
         var response = await Soap("UpdateCompanyAddress", Login + "<companyAddressID>20040</companyAddressID>" + AddressBody);
         Assert.Equal("Company address updated.", response.Value("message"));
         Assert.Equal("Kew", Scalar("SELECT Suburb FROM CompanyAddress WHERE CompanyAddressID = 20040"));

@@ -69,6 +69,7 @@ public class InvoiceTests
         Order(30010, "T30-PO10", 30010, 30010);
         Cost(30010, 30010, "Copper pipe", "T30-CR10", "T30-INV10", "T30-PO10");
         Cost(30011, 30010, "Elbow", "T30-CR10", "T30-INV10", "T30-PO10");
+        await Refused("GetPurchaseOrder", WrongLogin + "<purchaseOrderID>30010</purchaseOrderID><purchaseOrderNumber></purchaseOrderNumber>");
         var response = await Soap("GetPurchaseOrder", Login + "<purchaseOrderID>30010</purchaseOrderID><purchaseOrderNumber></purchaseOrderNumber>");
         Assert.Equal("true", response.Value("GetPurchaseOrderResult"));
         var order = Rows(response, "purchaseorder").Single();
@@ -94,6 +95,7 @@ public class InvoiceTests
     public async Task UpdatePurchaseOrderStatus_sets_the_status_by_number()
     {
         Order(30020, "T30-PO20", 30020);
+        await Refused("UpdatePurchaseOrderStatus", WrongLogin + "<purchaseOrderID>0</purchaseOrderID><purchaseOrderNumber>T30-PO20</purchaseOrderNumber><statusID>3</statusID>");
         var response = await Soap("UpdatePurchaseOrderStatus", Login + "<purchaseOrderID>0</purchaseOrderID><purchaseOrderNumber>T30-PO20</purchaseOrderNumber><statusID>3</statusID>");
         Assert.Equal("Purchase order status updated.", response.Value("message"));
         Assert.Equal(3, Convert.ToInt32(Scalar("SELECT PurchaseOrderStatusID FROM PurchaseOrder WHERE PurchaseOrderID = 30020")));
@@ -184,6 +186,7 @@ public class InvoiceTests
     public async Task Purchase_status_updates_set_status_and_amount_paid(string method, string idName, string numberName, string message, int id)
     {
         Invoice(id, 30140, "T30-INV" + id);
+        await Refused(method, WrongLogin + $"<{idName}>0</{idName}><{numberName}>T30-INV{id}</{numberName}><statusID>4</statusID><amountPaid>55.50</amountPaid>");
         var response = await Soap(method, Login + $"<{idName}>0</{idName}><{numberName}>T30-INV{id}</{numberName}><statusID>4</statusID><amountPaid>55.50</amountPaid>");
         Assert.Equal(message, response.Value("message"));
         Assert.Equal("4 55.50", Scalar("SELECT CONCAT_WS(' ', PurchaseInvoiceStatusID, AmountPaid) FROM PurchaseInvoice WHERE PurchaseInvoiceID = @p0", id));

@@ -36,6 +36,7 @@ public class JobTests
             "<estimatedPrice>120.50</estimatedPrice><clientCompanyID>8</clientCompanyID><issuedToCompanyID>9</issuedToCompanyID><issuedToContactID>43011</issuedToContactID>" +
             "<serviceTypeID>10</serviceTypeID><callerName>Ann</callerName><callerPhone>0400</callerPhone><callerLocation>Foyer</callerLocation>" +
             "<receivedDate>2026-02-01T09:00:00</receivedDate><requiredDate>2026-02-03T09:00:00</requiredDate><invoiceNo>INV-40001</invoiceNo><requiredHours>2.5</requiredHours>";
+        await Refused("CreateJob", Body(0, "Leaking tap").Replace(Login, WrongLogin));
         var created = await Soap("CreateJob", Body(0, "Leaking tap"));
         Assert.Equal("Job saved successfully", created.Value("message"));
         var id = int.Parse(created.Value("jobID"));
@@ -105,6 +106,7 @@ public class JobTests
             $"<defectDate>2026-03-06T00:00:00</defectDate><defectDesc>{desc}</defectDesc><location>Roof</location><comment>Rusty</comment><estimatedHours>1.5</estimatedHours>" +
             "<chargeRequired>1</chargeRequired><probabilityID>2</probabilityID><repairRequiredYear>2027</repairRequiredYear><size>3.5</size><categoryID>4</categoryID>" +
             "<permitRequired>0</permitRequired><inspectedBy>43040</inspectedBy><gpsLatitude>-33.86</gpsLatitude><gpsLongitude>151.2</gpsLongitude>";
+        await Refused("UpdateJobDefect", Body(0, 42049, "Corroded flashing").Replace(Login, WrongLogin));
         var added = await Soap("UpdateJobDefect", Body(0, 42049, "Corroded flashing"));
         Assert.Equal("Job defect updated.", added.Value("message"));
         var id = int.Parse(added.Value("newJobDefectID"));
@@ -161,6 +163,7 @@ public class JobTests
         var documents = await Soap("ListJobDocument", Login + "<jobID>41060</jobID>");
         Assert.Equal("mail.eml,report.pdf", string.Join(",", Rows(documents, "document").Select(r => Field(r, "documentname")).Order()));
         var report = Rows(documents, "document").Single(r => Field(r, "documentname") == "report.pdf");
+        await Refused("GetDocument", WrongLogin + $"<documentID>{Field(report, "documentid")}</documentID>");
         var download = await Soap("GetDocument", Login + $"<documentID>{Field(report, "documentid")}</documentID>");
         Assert.Equal("AQID", download.Value("document"));
 
@@ -243,6 +246,7 @@ public class JobTests
         Job(41100, 40010, 43100);
         string Body(int job, int inventory) => Login + $"<storePositionInventoryID>0</storePositionInventoryID><jobID>{job}</jobID><inventoryID>{inventory}</inventoryID>" +
             "<storePositionID>42101</storePositionID><qty>3</qty><dateCreated>2026-03-10T09:00:00</dateCreated><createdBy>43100</createdBy><note>Van stock</note>";
+        await Refused("AddJobInventory", Body(41100, 42100).Replace(Login, WrongLogin));
         Assert.Equal("Inventory added.", (await Soap("AddJobInventory", Body(41100, 42100))).Value("message"));
         var list = await Soap("ListJobInventory", Login + "<siteList>40010</siteList><technicianID>0</technicianID><controlledBy>0</controlledBy>");
         var item = Rows(list, "inventory").Single();
@@ -260,6 +264,7 @@ public class JobTests
         Exec("INSERT INTO JobAsset (JobAssetID, JobID, AssetID, OrderIndex, IntervalID, `Interval`) VALUES (42110, 41110, 42119, 1, 2, 3)");
         string Body(int jobAsset) => Login + $"<jobAssetID>{jobAsset}</jobAssetID><jobID>41110</jobID><maintained>1</maintained><defect>0</defect>" +
             "<enteredDate>2026-03-11T10:00:00</enteredDate><gpsLatitude>-33.5</gpsLatitude><gpsLongitude>151.25</gpsLongitude><noaccess>0</noaccess>";
+        await Refused("UpdateJobAsset", Body(42110).Replace(Login, WrongLogin));
         Assert.Equal("Job asset updated.", (await Soap("UpdateJobAsset", Body(42110))).Value("message"));
         var list = await Soap("ListJobAsset", Login + "<siteList>40011</siteList><technicianID>43110</technicianID><controlledBy>0</controlledBy>");
         var asset = Rows(list, "asset").Single();
@@ -276,7 +281,9 @@ public class JobTests
         Clear(40012);
         Job(41120, 40012, 43120);
         string Body(int technician) => Login + $"<jobLabourID>0</jobLabourID><jobID>41120</jobID><technicianID>{technician}</technicianID><date>2026-03-12T08:00:00</date><labourHours>4.5</labourHours>";
+        await Refused("AddLabour", Body(43120).Replace(Login, WrongLogin));
         Assert.Equal("Labour added.", (await Soap("AddLabour", Body(43120))).Value("message"));
+        await Refused("ListJobLabour", WrongLogin + "<siteList>40012</siteList><technicianID>43120</technicianID><controlledBy>0</controlledBy>");
         var list = await Soap("ListJobLabour", Login + "<siteList>40012</siteList><technicianID>43120</technicianID><controlledBy>0</controlledBy>");
         var labour = Rows(list, "labour").Single();
         Assert.Equal("41120|43120|4.50", Field(labour, "jobid") + "|" + Field(labour, "companycontactid") + "|" + Field(labour, "labourhours"));

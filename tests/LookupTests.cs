@@ -76,6 +76,7 @@ public class LookupTests
     {
         Backend.Exec("DELETE FROM ServiceType WHERE ItemID IN ('IT51001', 'IT51002')");
 
+        await Backend.Refused("CreateServiceType", Backend.WrongLogin + ServiceType("IT51001", "Plumbing 51001"));
         var create = await Backend.Soap("CreateServiceType", Login + ServiceType("IT51001", "Plumbing 51001"));
         Assert.Equal("true", create.Value("CreateServiceTypeResult"));
         Assert.Equal("Service type created.", create.Value("message"));

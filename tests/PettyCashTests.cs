@@ -6,7 +6,7 @@ namespace Tests;
 /// <summary>Petty cash: QuavaDex's AddPettyCash and lorraTix's PettyCash actions. Ids 31000-31999.</summary>
 public class PettyCashTests
 {
-    const string Login = "<username>tech</username><password>secret</password>";
+    const string Login = "<username>tech</username><password>pw</password>";
 
     static void Contact(int id, string link = null) =>
         Exec("DELETE FROM CompanyContact WHERE CompanyContactID = @p0; INSERT INTO CompanyContact (CompanyContactID, CompanyID, FirstName, LastName, EmailAddress, LinkID) VALUES (@p0, 0, 'Pat', 'Cash', 'pat@example.com', @p1)", id, link);
@@ -23,6 +23,7 @@ public class PettyCashTests
              "DELETE FROM TaxCode WHERE TaxCodeID = 31000; INSERT INTO TaxCode (TaxCodeID, Description, Rate, LinkID) VALUES (31000, 'GST', 10, 'T31-GST')");
         Exec("DELETE FROM PettyCashClaim WHERE CompanyContactID = 31000");
         Claim(31000, 31000);
+        await Refused("AddPettyCash", WrongLogin + "<jobID>31000</jobID><description>Parking</description><costDate>2025-07-02T00:00:00</costDate><paymentTypeID>1</paymentTypeID><total>22.00</total><companyContactID>31000</companyContactID>");
         var response = await Soap("AddPettyCash", Login + "<jobID>31000</jobID><description>Parking</description><costDate>2025-07-02T00:00:00</costDate><serviceTypeID>0</serviceTypeID><paymentTypeID>1</paymentTypeID>" +
             "<total>22.00</total><markupPercent>10</markupPercent><supplierCompanyID>31000</supplierCompanyID><companyContactID>31000</companyContactID><claimable>true</claimable><filename>T31-receipt.jpg</filename><image>/9j/4AAQ</image>");
         Assert.Equal("Petty cash added.", response.Value("message"));

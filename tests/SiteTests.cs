@@ -92,6 +92,7 @@ public class SiteTests
         AddBuilding(52021, 52021, "Photo 52021");
         var photo = new byte[] { 0xFF, 0xD8, 9, 8, 7 };
 
+        await Backend.Refused("UploadBuildingPhoto", Backend.WrongLogin + $"<buildingID>52021</buildingID><photo>{Convert.ToBase64String(photo)}</photo>");
         var upload = await Backend.Soap("UploadBuildingPhoto", Login + $"<buildingID>52021</buildingID><photo>{Convert.ToBase64String(photo)}</photo>");
         Assert.Equal("true", upload.Value("UploadBuildingPhotoResult"));
         Assert.Equal("Building photo added successfully.", upload.Value("message"));

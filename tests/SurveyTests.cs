@@ -40,6 +40,7 @@ public class SurveyTests
     {
         Clear(45001);
         SurveyJob(46010, 45001, 48010);
+        await Refused("AddJobSurvey", WrongLogin + "<jobID>46010</jobID><questionID>47010</questionID><setIndex>1</setIndex><answer>Yes</answer>");
         var added = await Soap("AddJobSurvey", Login + "<jobID>46010</jobID><questionID>47010</questionID><setIndex>1</setIndex><answer>Yes</answer>" +
             "<enteredDate>2026-04-02T10:00:00</enteredDate><GPSLongitude>151.1</GPSLongitude><GPSLatitude>-33.9</GPSLatitude>");
         Assert.Equal("Job survey added successfully.", added.Value("message"));
@@ -72,6 +73,7 @@ public class SurveyTests
             INSERT INTO Document (DocumentName, Document, JobSurveyID) VALUES ('answer.jpg', 'a', 47020), ('other.jpg', 'b', 47021);
             INSERT INTO Document (DocumentName, Document, JobSurveyID, JobSurveyDefectID) VALUES ('rail.jpg', 'c', 47020, 47022)");
 
+        await Refused("ListJobSurveyDefect", WrongLogin + "<siteList>45002</siteList><technicianID>48020</technicianID>");
         var defects = await Soap("ListJobSurveyDefect", Login + "<siteList>45002</siteList><technicianID>48020</technicianID>");
         var defect = Rows(defects, "defect").Single();
         Assert.Equal("47022|47020|46020|Broken rail|Stairs|True|250.00|47028|True", string.Join("|",
@@ -97,6 +99,7 @@ public class SurveyTests
         Clear(45003);
         SurveyJob(46030, 45003, 48030);
         SurveyJob(46031, 45003, 48030, completedDaysAgo: 10);
+        await Refused("GetSurveyData", WrongLogin + "<surveyProcedure>WebService_Survey_GetJob</surveyProcedure><siteID>45003</siteID><technicianID>48030</technicianID><syncDay>3</syncDay>");
         var data = await Soap("GetSurveyData", Login + "<surveyProcedure>WebService_Survey_GetJob</surveyProcedure><siteID>45003</siteID><technicianID>48030</technicianID><syncDay>3</syncDay>");
         Assert.Equal("true", data.Value("GetSurveyDataResult"));
         var row = Rows(data, "row").Single();

@@ -19,6 +19,7 @@ public class WebServiceTests
         Backend.Exec("INSERT INTO AppFile (Version, FileContent) VALUES ('3.2.1', @p0)", file);
         var version = await Backend.Soap("GetAppVersion", "");
         Assert.Equal("3.2.1", version.Value("version"));
+        await Backend.Refused("GetAppFile", Backend.WrongLogin);
         var app = await Backend.Soap("GetAppFile", "<username>app</username><password>pw</password>");
         Assert.Equal("true", app.Value("GetAppFileResult"));
         Assert.Equal(file, Convert.FromBase64String(app.Value("app")));
@@ -40,6 +41,7 @@ public class WebServiceTests
     {
         var code = Guid.NewGuid().ToString("N");
         Backend.Exec("INSERT INTO sa_Tablet (DeviceCode, DeviceName) VALUES (@p0, 'Van 8')", code);
+        await Backend.Refused("GetLookup", Backend.WrongLogin + $"<lookup>select TabletID, DeviceName from sa_Tablet where DeviceCode = '{code}'</lookup>");
         var rows = await Backend.Soap("GetLookup", $"<username>u</username><password>p</password><lookup>select TabletID, DeviceName from sa_Tablet where DeviceCode = '{code}'</lookup>");
         Assert.Equal("true", rows.Value("GetLookupResult"));
         Assert.Equal("Van 8", (string)rows.Descendants("row").Single().Element("DeviceName"));
@@ -52,7 +54,8 @@ public class WebServiceTests
     [Fact]
     public async Task TracedCallsLeaveTheirLogRows()
     {
-        var user = "log-" + Guid.NewGuid().ToString("N");
+        var user = "log-" + Guid.NewGuid().ToString("N")[..20];
+        Backend.Exec("INSERT INTO sa_User (UserName, Password) VALUES (@p0, 'pw')", user);
         await Backend.Soap("GetAppFile", $"<username>{user}</username><password>pw</password>");
         Assert.Equal(1L, Backend.Scalar("SELECT COUNT(*) FROM WebServiceLog WHERE Message LIKE @p0", $"%Username = {user}%"));
         Assert.True((long)Backend.Scalar("SELECT COUNT(*) FROM WebServiceLog WHERE Message LIKE 'Return True%'") > 0);

@@ -25,6 +25,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 String missingParams = "";
 
                 missingParams += (formCaption.Trim() == "") ? "Form Caption is empty" + Environment.NewLine : "";
@@ -102,6 +103,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 XmlDocument xmlDoc = new XmlDocument();
                 xmlDoc.AppendChild(xmlDoc.CreateXmlDeclaration("1.0", "utf-8", null));
                 XmlElement xmlElement = xmlDoc.CreateElement("buildingclasses");
@@ -178,6 +180,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 String missingParams = "";
 
                 missingParams += (buildingClassDesc == "") ? "Building class description is empty" + Environment.NewLine : "";
@@ -257,6 +260,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 String missingParams = "";
 
                 missingParams += (buildingClassID == 0) ? "Building class id is empty" + Environment.NewLine : "";
@@ -344,6 +348,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 XmlDocument xmlDoc = new XmlDocument();
                 xmlDoc.AppendChild(xmlDoc.CreateXmlDeclaration("1.0", "utf-8", null));
                 XmlElement xmlElement = xmlDoc.CreateElement("databases");
@@ -422,6 +427,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 XmlDocument xmlDoc = new XmlDocument();
                 xmlDoc.AppendChild(xmlDoc.CreateXmlDeclaration("1.0", "utf-8", null));
                 XmlElement xmlElement = xmlDoc.CreateElement("result");
@@ -513,6 +519,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 XmlDocument xmlDoc = new XmlDocument();
                 xmlDoc.AppendChild(xmlDoc.CreateXmlDeclaration("1.0", "utf-8", null));
                 XmlElement xmlElement = xmlDoc.CreateElement("attributes");
@@ -605,6 +612,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 String missingParams = "";
 
                 missingParams += (assetID == 0) ? "Asset id is empty" + Environment.NewLine : "";
@@ -677,6 +685,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 SqlConnection conn = new SqlConnection(ConfigurationManager.ConnectionStrings["MSSQL"].ConnectionString);
 
                 conn.Open();
@@ -739,6 +748,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 SqlConnection conn = new SqlConnection(ConfigurationManager.ConnectionStrings["MSSQL"].ConnectionString);
 
                 conn.Open();
@@ -801,6 +811,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 String missingParams = "";
 
                 missingParams += (assetID == 0) ? "Asset ID is empty" + Environment.NewLine : "";
@@ -873,6 +884,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 String missingParams = "";
 
                 missingParams += (assetID == 0) ? "Asset ID is empty" + Environment.NewLine : "";

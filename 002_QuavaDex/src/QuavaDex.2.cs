@@ -53,6 +53,7 @@ namespace QuavaDex
 
       try
       {
+        CheckLogin(username, password);
         // Check for mandatory information
         string checkMessage = null;
         checkMessage += (companyID == 0) ? "Company ID is empty" + Environment.NewLine : "";
@@ -431,6 +432,7 @@ namespace QuavaDex
 
       try
       {
+        CheckLogin(username, password);
         // Check for mandatory information
         string checkMessage = null;
         checkMessage += (name.Trim() == "") ? "Name is empty" + Environment.NewLine : "";
@@ -679,6 +681,7 @@ namespace QuavaDex
 
       try
       {
+        CheckLogin(username, password);
         // Check for mandatory information
         string checkMessage = null;
         checkMessage += (companyID == 0) ? "Company id is empty" + Environment.NewLine : "";
@@ -927,6 +930,7 @@ namespace QuavaDex
 
       try
       {
+        CheckLogin(username, password);
         // Check for mandatory information
         string checkMessage = null;
         checkMessage += (companyID == 0) ? "Company id is empty" + Environment.NewLine : "";

@@ -33,6 +33,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 string msg = "";
                 msg += (purchaseOrderID == 0 && purchaseOrderNumber == "") ? "Purchase Order ID and Purchase Order Number can not both be empty" + Environment.NewLine : "";
 
@@ -361,6 +362,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 string msg = "";
                 msg += (purchaseOrderID == 0 && purchaseOrderNumber == "") ? "Purchase Order ID and Purchase Order Number can not both be empty" + Environment.NewLine : "";
 
@@ -456,6 +458,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 // Create a new Xml Document.
                 XmlDocument doc = new XmlDocument();
                 doc.AppendChild(doc.CreateXmlDeclaration("1.0", "utf-8", null));
@@ -595,6 +598,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 string msg = "";
                 msg += (purchaseInvoiceID == 0 && invoiceNumber == "") ? "Purchase Invoice ID and Invoice Number can not both be empty" + Environment.NewLine : "";
 
@@ -793,6 +797,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 string msg = "";
                 msg += (purchaseInvoiceID == 0 && invoiceNumber == "") ? "Purchase Invoice ID and Invoice Number can not both be empty" + Environment.NewLine : "";
 
@@ -893,6 +898,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 string msg = "";
                 msg += (itemID == 0 ) ? "Item ID can not both be empty" + Environment.NewLine : "";
 

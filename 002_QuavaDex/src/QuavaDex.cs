@@ -40,6 +40,37 @@ namespace QuavaDex
         }
 
         /// <summary>
+        /// Check the caller's username and password against the users; throws with the reason when they do not match
+        /// </summary>
+        public void CheckLogin(string username, string password)
+        {
+            SqlConnection conn = new SqlConnection(ConfigurationManager.ConnectionStrings["MSSQL"].ConnectionString);
+            conn.Open();
+            try
+            {
+                SqlCommand cmd = conn.CreateCommand();
+                cmd.CommandText = "Security_CheckLogin_ByUserName";
+                cmd.CommandType = CommandType.StoredProcedure;
+                cmd.Parameters.Add("@UserName", SqlDbType.VarChar, 30).Value = (object)username ?? DBNull.Value;
+                cmd.Parameters.Add("@Password", SqlDbType.VarChar, 50).Value = (object)password ?? DBNull.Value;
+                cmd.Parameters.Add("@UserID", SqlDbType.Int).Direction = ParameterDirection.Output;
+                cmd.Parameters.Add("@SecurityLevel", SqlDbType.Int).Direction = ParameterDirection.Output;
+                SqlParameter success = cmd.Parameters.Add("@Success", SqlDbType.TinyInt);
+                success.Direction = ParameterDirection.Output;
+                SqlParameter errorStr = cmd.Parameters.Add("@ErrorStr", SqlDbType.VarChar, 200);
+                errorStr.Direction = ParameterDirection.Output;
+                cmd.ExecuteNonQuery();
+                if (!Convert.ToBoolean(success.Value))
+                    throw new Exception(errorStr.Value.ToString());
+            }
+            finally
+            {
+                conn.Close();
+                conn.Dispose();
+            }
+        }
+
+        /// <summary>
         /// Split supplied time into hour and minutes
         /// </summary>
         public void SplitTime(string time, out int hour, out int minute)
@@ -177,6 +208,7 @@ namespace QuavaDex
             message = "";
             try
             {
+                CheckLogin(username, password);
                 // Connect to the database
                 SqlConnection thisConnection = new SqlConnection(ConfigurationManager.ConnectionStrings["MSSQL"].ConnectionString);
                 thisConnection.Open();
@@ -220,6 +252,7 @@ namespace QuavaDex
             message = "";
             try
             {
+                CheckLogin(username, password);
                 // Connect to the database
                 SqlConnection myConnection = new SqlConnection(ConfigurationManager.ConnectionStrings["MSSQL"].ConnectionString);
                 myConnection.Open();
@@ -691,6 +724,7 @@ namespace QuavaDex
             message = "";
             try
             {
+                CheckLogin(username, password);
                 // Create the xml helper
                 XmlDocument xmlDoc = new XmlDocument();
                 xmlDoc.AppendChild(xmlDoc.CreateXmlDeclaration("1.0", "utf-8", null));

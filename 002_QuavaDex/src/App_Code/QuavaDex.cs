@@ -55,6 +55,7 @@ namespace QuavaDex
 
 			try
 			{
+				CheckLogin(username, password);
 				string strMessage = "";	
 
 				strMessage += ((companyAddressID == 0) ? "Company address id is empty" + Environment.NewLine	 : "");
@@ -190,6 +191,7 @@ namespace QuavaDex
 
 			try
 			{
+				CheckLogin(username, password);
 				string strMessage = "";	
 
 				strMessage += ((companyID == 0) ? "Company id is empty" + Environment.NewLine	 : "");
@@ -316,6 +318,7 @@ namespace QuavaDex
 
 			try
 			{
+				CheckLogin(username, password);
 				string strMessage = "";	
 
 				strMessage += ((companyContactID == 0) ? "Company contact id is empty" + Environment.NewLine	 : "");
@@ -442,6 +445,7 @@ namespace QuavaDex
 
 			try
 			{
+				CheckLogin(username, password);
 				string strMessage = "";	
 
 				strMessage += ((companyID == 0) ? "Company id is empty" + Environment.NewLine	 : "");
@@ -563,6 +567,7 @@ namespace QuavaDex
 
 			try
 			{
+				CheckLogin(username, password);
 				string strMessage = "";	
 
 				strMessage += ((companyDebtorID == 0) ? "Company debtor id is empty" + Environment.NewLine	 : "");
@@ -685,6 +690,7 @@ namespace QuavaDex
 
 			try
 			{	
+				CheckLogin(username, password);
 
 				string strMessage = "";	
 
@@ -822,6 +828,7 @@ namespace QuavaDex
 
 			try
 			{	
+				CheckLogin(username, password);
 
 				string strMessage = "";	
 
@@ -901,6 +908,7 @@ namespace QuavaDex
 
 			try
 			{
+				CheckLogin(username, password);
 				XmlDocument xmlDoc = new XmlDocument();
 				xmlDoc.AppendChild(xmlDoc.CreateXmlDeclaration("1.0", "utf-8", null));
 				XmlElement siteNode = xmlDoc.CreateElement("sites");

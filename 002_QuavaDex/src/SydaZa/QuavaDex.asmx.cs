@@ -28,6 +28,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 XmlDocument xmlDocument = new XmlDocument();
                 xmlDocument.AppendChild(xmlDocument.CreateXmlDeclaration("1.0", "utf-8", null));
                 XmlElement listElement = xmlDocument.CreateElement("documents");
@@ -111,6 +112,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 XmlDocument xmlDocument = new XmlDocument();
                 xmlDocument.AppendChild(xmlDocument.CreateXmlDeclaration("1.0", "utf-8", null));
                 XmlElement listElement = xmlDocument.CreateElement("surveydefect");
@@ -290,6 +292,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 XmlDocument xmlDocument = new XmlDocument();
                 xmlDocument.AppendChild(xmlDocument.CreateXmlDeclaration("1.0", "utf-8", null));
                 XmlElement listElement = xmlDocument.CreateElement("documents");
@@ -369,6 +372,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 XmlDocument xmlDocument = new XmlDocument();
                 xmlDocument.AppendChild(xmlDocument.CreateXmlDeclaration("1.0", "utf-8", null));
                 XmlElement listElement = xmlDocument.CreateElement("documents");
@@ -452,6 +456,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 String msgRequirement = "";
                 msgRequirement += jobID == 0 ? "Job ID is empty" + Environment.NewLine : "";
                 msgRequirement += inventoryID == 0 ? "Inventory ID is empty" + Environment.NewLine : "";
@@ -542,6 +547,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 String msgRequirement = "";
                 msgRequirement += jobID == 0 ? "Job ID is empty" + Environment.NewLine : "";
                 msgRequirement += jobAssetID == 0 ? "Job Asset ID is empty" + Environment.NewLine : "";

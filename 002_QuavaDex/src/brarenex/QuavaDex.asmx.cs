@@ -28,6 +28,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 XmlDocument doc = new XmlDocument();
                 doc.AppendChild(doc.CreateXmlDeclaration("1.0", "utf-8", null));
 
@@ -103,6 +104,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 string location = "";
 
                 location += itemID.Trim() == "" ? "Item id is empty" + Environment.NewLine : "";
@@ -196,6 +198,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 string location = "";
 
                 location += serviceTypeID == 0 ? "Service type id is empty" + Environment.NewLine : "";
@@ -295,6 +298,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 string location = "";
 
                 location += jobID == 0 ? "Job id is empty" + Environment.NewLine : "";
@@ -420,6 +424,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 string location = "";
 
                 location += jobID == 0 ? "Job id is empty" + Environment.NewLine : "";
@@ -533,6 +538,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 string location = "";
 
                 location += jobAdditonalCostID == 0 ? "Job additional cost id is empty" + Environment.NewLine : "";
@@ -596,6 +602,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 XmlDocument doc = new XmlDocument();
                 doc.AppendChild(doc.CreateXmlDeclaration("1.0", "utf-8", null));
 
@@ -677,6 +684,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 XmlDocument doc = new XmlDocument();
                 doc.AppendChild(doc.CreateXmlDeclaration("1.0", "utf-8", null));
 

@@ -55,6 +55,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 //validate parameter exist
                 string s = "";
 
@@ -203,6 +204,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 //validate parameter exist
                 string s = "";
 
@@ -275,6 +277,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 //validate parameter exist
                 string s = "";
 
@@ -340,6 +343,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 //validate parameter exist
                 string s = "";
 
@@ -409,6 +413,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 //validate parameter exist
                 string s = "";
 
@@ -473,6 +478,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
 
                 //create xml doc
                 XmlDocument xmlDoc = new XmlDocument();
@@ -567,6 +573,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 //validate parameter exist
                 string s = "";
 
@@ -634,6 +641,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
 
                 //create xml doc
                 XmlDocument xmlDoc = new XmlDocument();
@@ -735,6 +743,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
 
                 string s = "";
                 s += jobID == 0 ? "Job ID is empty" + Environment.NewLine : "";
@@ -811,6 +820,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
 
                 //create xml doc
                 XmlDocument xmlDoc = new XmlDocument();

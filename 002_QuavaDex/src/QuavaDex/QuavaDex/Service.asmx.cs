@@ -28,6 +28,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 // Validate input
                 string validateMsg = "";
                 validateMsg += (accountCode.Trim() == "") ? "Account code is empty" + Environment.NewLine : "";
@@ -106,6 +107,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 string validateMsg = "";
                 validateMsg += (accountID == 0) ? "Account id is empty" + Environment.NewLine : "";
                 validateMsg += (accountCode.Trim() == "") ? "Account code is empty" + Environment.NewLine : "";
@@ -193,6 +195,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 XmlDocument xd = new XmlDocument();
                 xd.AppendChild(xd.CreateXmlDeclaration("1.0", "utf-8", null));
                 XmlElement rootNode = xd.CreateElement("customergroups");
@@ -264,6 +267,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 string validateMsg = "";
                 validateMsg += (groupCode == "") ? "Group code is empty" + Environment.NewLine : "";
                 validateMsg += (groupDescription == "") ? "Group description is empty" + Environment.NewLine : "";
@@ -343,6 +347,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 // Validate input
                 string validateMsg = "";
                 validateMsg += (customerGroupID == 0) ? "Customer group id is empty" + Environment.NewLine : "";
@@ -427,6 +432,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 XmlDocument xd = new XmlDocument();
                 xd.AppendChild(xd.CreateXmlDeclaration("1.0", "utf-8", null));
                 XmlElement rootNode = xd.CreateElement("customergroups");
@@ -498,6 +504,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 string validateMsg = "";
                 validateMsg += (groupCode == "") ? "Group code is empty" + Environment.NewLine : "";
                 validateMsg += (groupDescription == "") ? "Group description is empty" + Environment.NewLine : "";
@@ -577,6 +584,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 // Validate input
                 string validateMsg = "";
                 validateMsg += (taxGroupID == 0) ? "Tax group id is empty" + Environment.NewLine : "";
@@ -662,6 +670,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 XmlDocument xd = new XmlDocument();
                 xd.AppendChild(xd.CreateXmlDeclaration("1.0", "utf-8", null));
                 XmlElement rootNode = xd.CreateElement("taxcodes");
@@ -736,6 +745,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 string validateMsg = "";
                 validateMsg += (taxDescription.Trim() == "") ? "Tax description is empty" + Environment.NewLine : "";
 
@@ -820,6 +830,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 // Validate input
                 string validateMsg = "";
                 validateMsg += (taxCodeID == 0) ? "Tax code id is empty" + Environment.NewLine : "";

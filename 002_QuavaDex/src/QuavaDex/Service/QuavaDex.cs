@@ -31,6 +31,7 @@ namespace QuavaDex
             message = "";
             try
             {
+                CheckLogin(username, password);
                 string errorMessage = "";
                 errorMessage += (creditNoteID == 0 && creditNoteNumber == "") ? "Credit Note ID and Credit Note Number can not both be empty" + Environment.NewLine : "";
                 if (errorMessage.Length > 0)
@@ -108,6 +109,7 @@ namespace QuavaDex
             message = "";
             try
             {
+                CheckLogin(username, password);
                 string errorMessage = "";
                 errorMessage += (debitNoteID == 0 && debiteNoteNumber == "") ? "Debit Note ID and Debit Note Number can not both be empty" + Environment.NewLine : "";
                 if (errorMessage.Length > 0)
@@ -186,6 +188,7 @@ namespace QuavaDex
             message = "";
             try
             {
+                CheckLogin(username, password);
                 XmlDocument outDoc = new XmlDocument();
                 outDoc.AppendChild(outDoc.CreateXmlDeclaration("1.0", "utf-8", null));
                 XmlElement salesInvoices = outDoc.CreateElement("salesinvoices");
@@ -288,6 +291,7 @@ namespace QuavaDex
             message = "";
             try
             {
+                CheckLogin(username, password);
                 string errorMessage = "";
                 errorMessage += (salesInvoiceID == 0 && invoiceNumber == "") ? "Sales Invoice ID and Invoice Number can not both be empty" + Environment.NewLine : "";
                 if (errorMessage.Length > 0)
@@ -415,6 +419,7 @@ namespace QuavaDex
             message = "";
             try
             {
+                CheckLogin(username, password);
                 string errorMessage = "";
                 errorMessage += (salesInvoiceID == 0 && invoiceNumber == "") ? "Sales Invoice ID and Invoice Number can not both be empty" + Environment.NewLine : "";
                 if (errorMessage.Length > 0)
@@ -492,6 +497,7 @@ namespace QuavaDex
             message = "";
             try
             {
+                CheckLogin(username, password);
                 string errorMessage = "";
                 errorMessage += (creditNoteID == 0 && creditNoteNumber == "") ? "Credit Note ID and Credit Note Number can not both be empty" + Environment.NewLine : "";
                 if (errorMessage.Length > 0)
@@ -567,6 +573,7 @@ namespace QuavaDex
             message = "";
             try
             {
+                CheckLogin(username, password);
                 XmlDocument outDoc = new XmlDocument();
                 outDoc.AppendChild(outDoc.CreateXmlDeclaration("1.0", "utf-8", null));
                 XmlElement accounts = outDoc.CreateElement("accounts");

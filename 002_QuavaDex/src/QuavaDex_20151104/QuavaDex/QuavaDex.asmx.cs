@@ -26,6 +26,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 string msg = "";
                 msg += (jobID == 0 ? "Job ID is empty" + Environment.NewLine : "");
                 
@@ -111,6 +112,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 string msg = "";
                 msg += (jobSurveyID == 0 ? "Job Survey ID is empty" + Environment.NewLine : "");
                 
@@ -163,6 +165,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 string msg = "";
                 msg += (jobSurveyID == 0 ? "Job Survey ID is empty" + Environment.NewLine : "");
                 
@@ -235,6 +238,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 string msg = "";
                 msg += (jobID == 0 ? "Job ID is empty" + Environment.NewLine : "");
 
@@ -291,6 +295,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 string msg = "";
                 msg += (jobID == 0 ? "Job ID is empty" + Environment.NewLine : "");
                 
@@ -351,6 +356,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 string msg = "";
                 msg += (jobID == 0 ? "Job ID is empty" + Environment.NewLine : "");
                 
@@ -408,6 +414,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 using (SqlConnection cn = new SqlConnection(ConfigurationManager.ConnectionStrings["MSSQL"].ConnectionString))
                 {
                     cn.Open();
@@ -459,6 +466,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 string msg = "";
                 msg += (jobID == 0 ? "Job ID is empty" + Environment.NewLine : "");
 
@@ -520,6 +528,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 string msg = "";
                 msg += jobID == 0 ? "Job ID is empty" + Environment.NewLine : "";
 
@@ -586,6 +595,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 //  xml document
                 XmlDocument doc = new XmlDocument();
                 doc.AppendChild(doc.CreateXmlDeclaration("1.0", "utf-8", null)); //<?xml version="1.0" encoding="utf-8"?> 
@@ -664,6 +674,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 string msg = "";
 
                 msg += (jobID == 0 ? "Job id is empty" + Environment.NewLine : "");

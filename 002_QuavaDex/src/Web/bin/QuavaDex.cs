@@ -76,6 +76,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 string validationMessage = "";
                 validationMessage += description.Trim() == "" ? "Description is empty" + Environment.NewLine : "";
                 if (validationMessage.Length > 0)

@@ -29,6 +29,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 string messageText = "";
                 messageText += (jobDesc.Trim() == "") ? "Job Description is empty" + Environment.NewLine : "";
                 
@@ -175,6 +176,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 XmlDocument doc = new XmlDocument();
                 doc.AppendChild(doc.CreateXmlDeclaration("1.0", "utf-8", null));
                 XmlElement labourListE = doc.CreateElement("labours");
@@ -256,6 +258,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 string messageText = "";
                 messageText += (jobID == 0) ? "Job ID is empty" + Environment.NewLine : "";
                 messageText += (technicianID == 0) ? "Technician ID is empty" + Environment.NewLine : "";
@@ -333,6 +336,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 XmlDocument doc = new XmlDocument();
                 doc.AppendChild(doc.CreateXmlDeclaration("1.0", "utf-8", null));
                 XmlElement inventoryListE = doc.CreateElement("jobinventory");
@@ -427,6 +431,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 XmlDocument doc = new XmlDocument();
                 doc.AppendChild(doc.CreateXmlDeclaration("1.0", "utf-8", null));
                 XmlElement assetListE = doc.CreateElement("jobasset");
@@ -534,6 +539,7 @@ namespace QuavaDex
 
             try
             {
+                CheckLogin(username, password);
                 XmlDocument doc = new XmlDocument();
                 doc.AppendChild(doc.CreateXmlDeclaration("1.0", "utf-8", null));
                 XmlElement defectListE = doc.CreateElement("jobdefect");
