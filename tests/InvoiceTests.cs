@@ -118,7 +118,7 @@ public class InvoiceTests
     public async Task CreatePurchaseInvoice_creates_the_invoice_with_its_jobs_once()
     {
         Supplier(30100, "T30-CR100");
-        Exec("DELETE pij FROM PurchaseInvoiceJob pij JOIN PurchaseInvoice p ON p.PurchaseInvoiceID = pij.PurchaseInvoiceID WHERE p.InvoiceNo = 'T30-INV100'; DELETE FROM PurchaseInvoice WHERE InvoiceNo = 'T30-INV100'");
+        Exec("DELETE pij FROM PurchaseInvoiceJob pij JOIN PurchaseInvoice p ON p.PurchaseInvoiceID = pij.PurchaseInvoiceID WHERE p.InvoiceNo IN ('T30-INV100', 'T30-INV101'); DELETE FROM PurchaseInvoice WHERE InvoiceNo IN ('T30-INV100', 'T30-INV101')");
         var body = Login + "<invoiceNo>T30-INV100</invoiceNo><supplierID>30100</supplierID><invoiceDate>2025-03-01T00:00:00</invoiceDate><total>330.00</total><jobIDList>30100, 30101</jobIDList>";
         var response = await Soap("CreatePurchaseInvoice", body);
         Assert.Equal("Purchase invoice created.", response.Value("message"));
@@ -128,6 +128,9 @@ public class InvoiceTests
         response = await Soap("CreatePurchaseInvoice", body);
         Assert.Equal("false", response.Value("CreatePurchaseInvoiceResult"));
         Assert.Equal("Invoice number already exists for this supplier", response.Value("message"));
+        response = await Soap("CreatePurchaseInvoice", body.Replace("T30-INV100", "T30-INV101").Replace("30101", "3O101"));
+        Assert.Equal("false", response.Value("CreatePurchaseInvoiceResult"));
+        Assert.StartsWith("Purchase invoice created, but not all its jobs were added", response.Value("message"));
     }
 
     [Fact]

@@ -29,6 +29,9 @@ public class PettyCashTests
         Assert.Equal("Petty cash added.", response.Value("message"));
         Assert.Equal("31000 Parking 20.00 22.00 22.00 T31-CR T31-receipt.jpg", Scalar(
             "SELECT CONCAT_WS(' ', c.JobID, c.Description, c.CostExTax, c.CostIncTax, c.ChargeExTax, c.CreditorCode, d.DocumentName) FROM JobAdditionalCost c JOIN Document d ON d.JobAdditionalCostID = c.JobAdditionalCostID WHERE c.PettyCashClaimID = 31000"));
+        var noReceipt = await Soap("AddPettyCash", Login + "<jobID>31000</jobID><description>Tolls</description><costDate>2025-07-03T00:00:00</costDate><serviceTypeID>0</serviceTypeID><paymentTypeID>1</paymentTypeID>" +
+            "<total>5.50</total><markupPercent>0</markupPercent><supplierCompanyID>0</supplierCompanyID><companyContactID>31000</companyContactID><claimable>false</claimable><filename></filename>");
+        Assert.Equal("Petty cash added.", noReceipt.Value("message"));
     }
 
     [Fact]

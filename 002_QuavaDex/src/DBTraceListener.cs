@@ -84,7 +84,7 @@ namespace TestTraceClassSrc
                     SqlParameter paramModule = new SqlParameter("@Module", SqlDbType.VarChar, 500);
                     paramModule.Value = getPreambleMessage();
 
-                    SqlParameter paramMessage = new SqlParameter("@Message", SqlDbType.VarChar, 1000);
+                    SqlParameter paramMessage = new SqlParameter("@Message", SqlDbType.Text);
                     paramMessage.Value = buffer;
                     
                     objComm.Parameters.Add(paramModule);
@@ -133,8 +133,9 @@ namespace TestTraceClassSrc
                 intFrameCnt++;
 
                 objCurFrame = objTrace.GetFrame(intFrameCnt);
+                if (objCurFrame == null) return "";
                 objCurMethod = objCurFrame.GetMethod();
-                objNS = objCurMethod.ReflectedType.FullName;
+                objNS = objCurMethod.ReflectedType == null ? "" : objCurMethod.ReflectedType.FullName;
 
                 // skip calls to this class and other system classes.
             }

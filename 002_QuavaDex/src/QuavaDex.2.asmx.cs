@@ -288,7 +288,7 @@ namespace QuavaDex
                         SqlParameter paramBuildingClassDesc = new SqlParameter("@BuildingClassDesc", System.Data.SqlDbType.VarChar, 50);
                         paramBuildingClassDesc.Value = buildingClassDesc;
 
-                        SqlParameter paramLinkID = new SqlParameter("@LinkID", System.Data.SqlDbType.VarChar, 100);
+                        SqlParameter paramLinkID = new SqlParameter("@LinkID", System.Data.SqlDbType.VarChar, 500);
                         paramLinkID.Value = linkID;
 
                         SqlParameter paramInActive = new SqlParameter("@InActive", System.Data.SqlDbType.Bit);
@@ -815,6 +815,7 @@ namespace QuavaDex
                 String missingParams = "";
 
                 missingParams += (assetID == 0) ? "Asset ID is empty" + Environment.NewLine : "";
+                missingParams += (image == null) ? "Image is empty" + Environment.NewLine : "";
 
                 if (missingParams.Length > 0)
                 {

@@ -61,6 +61,7 @@ namespace QuavaDex
         if (checkMessage.Length > 0)
         {
           message = checkMessage;
+          Trace.Unindent();
           return result;
         }
 
@@ -440,6 +441,7 @@ namespace QuavaDex
         if (checkMessage.Length > 0)
         {
           message = checkMessage;
+          Trace.Unindent();
           return result;
         }
 
@@ -689,6 +691,7 @@ namespace QuavaDex
         if (checkMessage.Length > 0)
         {
           message = checkMessage;
+          Trace.Unindent();
           return result;
         }
 
@@ -939,6 +942,7 @@ namespace QuavaDex
         if (checkMessage.Length > 0)
         {
           message = checkMessage;
+          Trace.Unindent();
           return result;
         }
 

@@ -321,8 +321,9 @@ namespace QuavaDex
                     // Set as out parameter.
                     purchaseOrder = doc;
 
-                    // Returns success.
-                    hasRows = true;
+                    // Returns success when the order was found.
+                    hasRows = nodePurchaseOrder.HasChildNodes;
+                    message = hasRows ? "" : "Purchase order not found";
                 }
             }
             catch (System.Exception ex)
@@ -756,8 +757,9 @@ namespace QuavaDex
                     // Set as out parameter.
                     purchaseInvoice = doc;
 
-                    // Returns success.
-                    hasRows = true;
+                    // Returns success when the invoice was found.
+                    hasRows = nodeGroup.HasChildNodes;
+                    message = hasRows ? "" : "Purchase invoice not found";
                 }
             }
             catch (System.Exception ex)

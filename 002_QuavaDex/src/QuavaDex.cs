@@ -29,13 +29,16 @@ namespace QuavaDex
         /// </summary>
         public void InitialiseListener()
         {
-            Trace.Listeners.Remove("Default");
-            if (Trace.Listeners.Count <= 0)
+            lock (Trace.Listeners)
             {
-                DBTraceListener dbListener = new DBTraceListener(ConfigurationManager.ConnectionStrings["MSSQL"].ConnectionString);
-                Trace.Listeners.Clear();
-                Trace.Listeners.Add(dbListener);
-                Trace.AutoFlush = true;
+                Trace.Listeners.Remove("Default");
+                if (Trace.Listeners.Count <= 0)
+                {
+                    DBTraceListener dbListener = new DBTraceListener(ConfigurationManager.ConnectionStrings["MSSQL"].ConnectionString);
+                    Trace.Listeners.Clear();
+                    Trace.Listeners.Add(dbListener);
+                    Trace.AutoFlush = true;
+                }
             }
         }
 
@@ -87,7 +90,7 @@ namespace QuavaDex
                     minute = Convert.ToInt32(output[1]);
                 }
             }
-            catch (Exception) { }
+            catch (IndexOutOfRangeException) { }
         }
         #endregion
 

@@ -171,7 +171,7 @@ END//
 
 DROP PROCEDURE IF EXISTS WebService_BuildingClass_Update//
 CREATE PROCEDURE WebService_BuildingClass_Update(
-  IN BuildingClassID INT, IN BuildingClassDesc VARCHAR(50), IN LinkID VARCHAR(100), IN InActive TINYINT(1),
+  IN BuildingClassID INT, IN BuildingClassDesc VARCHAR(50), IN LinkID VARCHAR(500), IN InActive TINYINT(1),
   OUT Message VARCHAR(4000))
 BEGIN
   SET Message = '';

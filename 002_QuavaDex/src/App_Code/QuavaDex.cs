@@ -769,8 +769,9 @@ namespace QuavaDex
 									}
 								}
 							}
-							catch
+							catch (Exception ex)
 							{
+								throw new Exception("Purchase invoice created, but not all its jobs were added: " + ex.Message, ex);
 							}
 
 							message = "Purchase invoice created.";
@@ -833,6 +834,7 @@ namespace QuavaDex
 				string strMessage = "";	
 
 				strMessage += ((purchaseInvoiceID == 0) ? "Purchase Invoice ID is empty" + Environment.NewLine : "");
+				strMessage += ((image == null) ? "Image is empty" + Environment.NewLine : "");
 			
 				if (strMessage.Length > 0)
 				{

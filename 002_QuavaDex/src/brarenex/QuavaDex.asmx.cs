@@ -636,7 +636,7 @@ namespace QuavaDex
 
                             for (int i = 0; i < rdr.FieldCount; i++)
                             {
-                                XmlElement id = doc.CreateElement(rdr.GetName(i));
+                                XmlElement id = doc.CreateElement(XmlConvert.EncodeLocalName(rdr.GetName(i)));
                                 id.InnerText = rdr[i].ToString();
 
                                 ele.AppendChild(id);
@@ -731,7 +731,7 @@ namespace QuavaDex
 
                             for (int i = 0; i < rdr.FieldCount; i++)
                             {
-                                XmlElement id = doc.CreateElement(rdr.GetName(i));
+                                XmlElement id = doc.CreateElement(XmlConvert.EncodeLocalName(rdr.GetName(i)));
                                 id.InnerText = rdr[i].ToString();
 
                                 ele.AppendChild(id);

@@ -209,6 +209,7 @@ namespace QuavaDex
                 string s = "";
 
                 s += jobDefectID == 0 ? "Job Defect ID is empty" + Environment.NewLine : "";
+                s += image == null ? "Image is empty" + Environment.NewLine : "";
 
                 if (s.Length > 0)
                 {
@@ -282,6 +283,7 @@ namespace QuavaDex
                 string s = "";
 
                 s += buildingID == 0 ? "Building ID is empty" + Environment.NewLine : "";
+                s += photo == null ? "Photo is empty" + Environment.NewLine : "";
 
                 if (s.Length > 0)
                 {

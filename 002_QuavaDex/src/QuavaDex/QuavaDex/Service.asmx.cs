@@ -435,7 +435,7 @@ namespace QuavaDex
                 CheckLogin(username, password);
                 XmlDocument xd = new XmlDocument();
                 xd.AppendChild(xd.CreateXmlDeclaration("1.0", "utf-8", null));
-                XmlElement rootNode = xd.CreateElement("customergroups");
+                XmlElement rootNode = xd.CreateElement("taxgroups");
                 xd.AppendChild(rootNode);
 
                 string connectionString = ConfigurationManager.ConnectionStrings["MSSQL"].ConnectionString;

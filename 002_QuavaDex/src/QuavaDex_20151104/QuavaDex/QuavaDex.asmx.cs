@@ -469,6 +469,7 @@ namespace QuavaDex
                 CheckLogin(username, password);
                 string msg = "";
                 msg += (jobID == 0 ? "Job ID is empty" + Environment.NewLine : "");
+                msg += (image == null ? "Image is empty" + Environment.NewLine : "");
 
                 if (msg.Length > 0)
                 {
@@ -531,6 +532,7 @@ namespace QuavaDex
                 CheckLogin(username, password);
                 string msg = "";
                 msg += jobID == 0 ? "Job ID is empty" + Environment.NewLine : "";
+                msg += image == null ? "Image is empty" + Environment.NewLine : "";
 
                 if (msg.Length > 0)
                 {

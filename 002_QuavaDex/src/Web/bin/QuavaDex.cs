@@ -44,14 +44,18 @@ namespace QuavaDex
                     graphicImage.DrawImage(bitmapImage, myRectangle, sourceImage, GraphicsUnit.Pixel);
 
                     graphicImage.Dispose();
+                    bitmapImage.Dispose();
 
                     // sets the bitmap to the resized image
                     bitmapImage = (Bitmap)resizedImage.Clone();
+                    resizedImage.Dispose();
 
                 }
                 MemoryStream PhotoMemoryStreamNew;
                 PhotoMemoryStreamNew = new MemoryStream();
                 bitmapImage.Save(PhotoMemoryStreamNew, ImageFormat.Bmp);
+                bitmapImage.Dispose();
+                memstream.Dispose();
 
                 return PhotoMemoryStreamNew.ToArray();
             }
@@ -94,13 +98,13 @@ namespace QuavaDex
                         dbCommand.CommandType = CommandType.StoredProcedure;
 
                         SqlParameter dbParamJobID = new SqlParameter("@JobID", SqlDbType.Int);
-                        dbParamJobID.Value = jobID;
+                        dbParamJobID.Value = (object)jobID ?? DBNull.Value;
 
                         SqlParameter dbParamDescription = new SqlParameter("@Description", SqlDbType.VarChar, 8000);
                         dbParamDescription.Value = description;
 
                         SqlParameter dbParamCostDate = new SqlParameter("@CostDate", SqlDbType.DateTime);
-                        dbParamCostDate.Value = costDate;
+                        dbParamCostDate.Value = (object)costDate ?? DBNull.Value;
 
                         SqlParameter dbParamServiceTypeID = new SqlParameter("@ServiceTypeID", SqlDbType.Int);
                         dbParamServiceTypeID.Value = serviceTypeID;
@@ -131,8 +135,8 @@ namespace QuavaDex
                         SqlParameter dbParamFilename = new SqlParameter("@Filename", SqlDbType.VarChar, 200);
                         dbParamFilename.Value = filename;
 
-                        SqlParameter dbParamImage = new SqlParameter("@Image", SqlDbType.Image, image.Length);
-                        dbParamImage.Value = image;
+                        SqlParameter dbParamImage = new SqlParameter("@Image", SqlDbType.Image, image == null ? 0 : image.Length);
+                        dbParamImage.Value = (object)image ?? DBNull.Value;
 
                         SqlParameter dbParamMessage = new SqlParameter("@Message", SqlDbType.VarChar, 4000);
                         dbParamMessage.Direction = ParameterDirection.Output;
