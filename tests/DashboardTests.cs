@@ -147,7 +147,7 @@ public class DashboardTests
         var img = Tags(html, "img").Single();
         Assert.Equal("BinaryStreamChart.aspx?id=60030&userid=60000&width=500&height=300", Attribute(img, "src"));
         Assert.Equal("#" + Attribute(Tags(html, "map").Single(), "name"), Attribute(img, "usemap"));
-        Assert.Equal(new[] { "Dash A", "Dash B" }.Select(site =>
+        Assert.Equal(new[] { "Dash+A", "Dash+B" }.Select(site =>
             $"javascript:DrillDown(60030, \"BinaryStreamMap.aspx?id=60030&userid=60000&width=500&height=300&widgetid=60011&Parent1={site}&type=COLUMN&e=1\")"), Links(html));
         Assert.Equal(new[] { "3 Open", "1 Open" }, Tags(html, "area").Select(a => Attribute(a, "title")));
         Assert.Equal((500, 300), Size(await Png(Attribute(img, "src"))));
@@ -159,8 +159,8 @@ public class DashboardTests
         Defects();
         Widgets();
         var html = await Html("BinaryStreamMap.aspx?id=60030&userid=60000&width=500&height=300&widgetid=60011&Parent1=Dash%20A&type=COLUMN&e=1");
-        Assert.Equal(new[] { "Dash Door", "Dash Pump" }.Select(type =>
-            $"javascript:DrillDown(60030, \"BinaryStreamMap.aspx?id=60030&userid=60000&width=500&height=300&widgetid=60012&Parent1=Dash A&Parent2={type}&type=COLUMN&e=1\")"), Links(html));
+        Assert.Equal(new[] { "Dash+Door", "Dash+Pump" }.Select(type =>
+            $"javascript:DrillDown(60030, \"BinaryStreamMap.aspx?id=60030&userid=60000&width=500&height=300&widgetid=60012&Parent1=Dash+A&Parent2={type}&type=COLUMN&e=1\")"), Links(html));
         Assert.Equal(new[] { "2 Open", "1 Open" }, Tags(html, "area").Select(a => Attribute(a, "title")));
         Assert.Equal((500, 300), Size(await Png("BinaryStreamChart.aspx?id=60030&userid=60000&width=500&height=300&widgetid=60011&Parent1=Dash%20A&type=PIE&e=1")));
     }

@@ -194,7 +194,7 @@ namespace WidgetGraph
                         {
 
                             // used for query string
-                            param = param + string.Format("&Parent{0}={1}", i, Request[parentLabel]);
+                            param = param + string.Format("&Parent{0}={1}", i, Server.UrlEncode(Request[parentLabel]));
 
                             cmdChart.Parameters.Add(new SqlParameter("@" + (parentLabel), Request[parentLabel].ToString()));
                         }
@@ -302,7 +302,7 @@ namespace WidgetGraph
                                                         childWidgetID, 
                                                         param, 
                                                         level + 1,
-                                                        childParentLabel);
+                                                        Server.UrlEncode(childParentLabel));
                                 
                             }
                             else
@@ -315,8 +315,8 @@ namespace WidgetGraph
                                                         childWidgetID,
                                                         param,
                                                         level + 1,
-                                                        childParentLabel,
-                                                        type);
+                                                        Server.UrlEncode(childParentLabel),
+                                                        Server.UrlEncode(type));
 
                             }
 

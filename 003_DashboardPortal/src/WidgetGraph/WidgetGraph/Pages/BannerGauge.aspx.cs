@@ -42,10 +42,10 @@ namespace WidgetGraph
             Graphics objGraphics = Graphics.FromImage(bitmap);
 
             SqlConnection oConn = new SqlConnection(ConfigurationManager.ConnectionStrings["MSSQL"].ToString());
-            oConn.Open();
 
             try
             {
+                oConn.Open();
                 SqlCommand myCommand = oConn.CreateCommand();
                 myCommand.CommandText = "Widget_GetDetail";
                 myCommand.CommandType = System.Data.CommandType.StoredProcedure;
@@ -109,6 +109,7 @@ namespace WidgetGraph
                 Font objFont = new Font("Calibri", 36, FontStyle.Bold);
                 SizeF objSizeF = objGraphics.MeasureString(strTitle, objFont);
                 objGraphics.DrawString(strTitle, objFont, Brushes.SlateGray, new PointF(400 - (objSizeF.Width / 2), 15));
+                objFont.Dispose();
 
 
                 double dRatio = 800 / imgGauge.PhysicalDimension.Width;
@@ -172,11 +173,13 @@ namespace WidgetGraph
 
 
                 objGraphics.DrawImage(bmImage, 200, ThresholdPerc + 205, bmImage.Width, bmImage.Height);
+                bmImage.Dispose();
 
 
                 Font objFont2 = new Font("Calibri", 60, FontStyle.Bold);
                 SizeF objSize2 = objGraphics.MeasureString(strCaption, objFont2);
                 objGraphics.DrawString(strCaption, objFont2, Brushes.Black, new PointF(400 - objSize2.Width / 2, 200));
+                objFont2.Dispose();
 
 
                 System.IO.MemoryStream ms = new System.IO.MemoryStream();
@@ -184,13 +187,14 @@ namespace WidgetGraph
                 ms.Position = 0;
 
                
-                Response.BinaryWrite(ms.GetBuffer());
+                Response.BinaryWrite(ms.ToArray());
                 Response.ContentType = "image/png";
             }
             finally
             {
                 oConn.Close();
                 objGraphics.Dispose();
+                bitmap.Dispose();
                 imgNeedleG.Dispose();
                 imgGauge.Dispose();
                 imgNeedle.Dispose();
