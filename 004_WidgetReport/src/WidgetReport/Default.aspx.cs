@@ -173,6 +173,11 @@ namespace WidgetReport
             {
                 Response.Write(ex.Message);
             }
+            finally
+            {
+                conn.Close();
+                conn.Dispose();
+            }
         }
     }
 }

@@ -134,6 +134,11 @@ namespace WidgetReport
                 {
                     Response.Write(ex.Message);
                 }
+                finally
+                {
+                    conn.Close();
+                    conn.Dispose();
+                }
             }
         }
 
@@ -172,6 +177,8 @@ namespace WidgetReport
             cmdLog.Parameters.Add(pModule);
             cmdLog.Parameters.Add(pMessage);
             cmdLog.ExecuteNonQuery();
+            conn.Close();
+            conn.Dispose();
         }
     }
 }
