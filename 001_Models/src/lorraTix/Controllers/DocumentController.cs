@@ -32,6 +32,7 @@ namespace lorraTix.Controllers
 
                     cmd.Parameters.Add(docIDParam);
                     SqlDataReader rdr = cmd.ExecuteReader();
+                    bool found = rdr.HasRows;
                     while (rdr.Read())
                     {
                         b = (byte[])rdr["Document"];
@@ -43,7 +44,7 @@ namespace lorraTix.Controllers
                     stream.Write(b, 0, b.Length);
                     stream.Position = 0;
                     result.Content = new StreamContent(stream);
-                    result.StatusCode = HttpStatusCode.OK;
+                    result.StatusCode = found ? HttpStatusCode.OK : HttpStatusCode.NotFound;
                 }
                 finally
                 {

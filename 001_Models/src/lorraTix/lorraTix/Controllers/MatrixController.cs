@@ -106,6 +106,10 @@ namespace lorraTix.Controllers
                     {
                         RecordID = Convert.ToInt32(prm9.Value);
                     }
+                    else
+                    {
+                        return Request.CreateErrorResponse(System.Net.HttpStatusCode.NotFound, "Petty Cash Claim not found");
+                    }
 
                     SqlCommand cmd = con.CreateCommand();
                     cmd.CommandType = System.Data.CommandType.StoredProcedure;
