@@ -12,7 +12,7 @@ namespace WidgetGraph
         protected void Page_Load(object sender, EventArgs e)
         {
             int WidgetID;
-            int ThresholdPerc;
+            int GaugeTop;
             bool bHighRed = true;
             int iMaxRange = 10;
             int iValue = 0;
@@ -24,7 +24,7 @@ namespace WidgetGraph
 
             WidgetID = Convert.ToInt32(Request["id"]);
 
-            ThresholdPerc = 70;
+            GaugeTop = 70;
 
 
             string imgGaugePath = MapPath("imgs/gauge.png");
@@ -115,11 +115,11 @@ namespace WidgetGraph
                 double dRatio = 800 / imgGauge.PhysicalDimension.Width;
                 int iHeight = (int)Math.Floor(imgGauge.PhysicalDimension.Height * dRatio);
 
-                objGraphics.DrawImage(imgGauge, 0, ThresholdPerc, 800, iHeight);
+                objGraphics.DrawImage(imgGauge, 0, GaugeTop, 800, iHeight);
 
                 //// Item Colors /////////////////////////////
 
-                Rectangle rectMain = new Rectangle(82, ThresholdPerc + 85, 640, 640);
+                Rectangle rectMain = new Rectangle(82, GaugeTop + 85, 640, 640);
 
                 float fBarAngle = 180f / iMaxRange;
 
@@ -129,7 +129,7 @@ namespace WidgetGraph
 
                     for (int i = 0; i < iMaxRange; i++ )
                     {
-                        objGraphics.FillPie(new SolidBrush(barColor[(int)Math.Floor(i*fColorBarAngle)]), rectMain, (float)(180 + (i) * fBarAngle), (float)fBarAngle);
+                        objGraphics.FillPie(new SolidBrush(barColor[(int)Math.Floor(i*fColorBarAngle)]), rectMain, 180 + i * fBarAngle, fBarAngle);
                     }
 
                 }
@@ -150,7 +150,7 @@ namespace WidgetGraph
 
 
 
-                Rectangle rectMask = new Rectangle(343, ThresholdPerc + 348, 120, 120);
+                Rectangle rectMask = new Rectangle(343, GaugeTop + 348, 120, 120);
                 objGraphics.FillPie(new SolidBrush(Color.FromArgb(255, 226, 227, 229)), rectMask, 180, 360);
                 
                 if (iValue < 0)
@@ -172,14 +172,14 @@ namespace WidgetGraph
                 Bitmap bmImage = RotateImage(imgNeedle, new PointF(200, 200), fDegree);
 
 
-                objGraphics.DrawImage(bmImage, 200, ThresholdPerc + 205, bmImage.Width, bmImage.Height);
+                objGraphics.DrawImage(bmImage, 200, GaugeTop + 205, bmImage.Width, bmImage.Height);
                 bmImage.Dispose();
 
 
-                Font objFont2 = new Font("Calibri", 60, FontStyle.Bold);
-                SizeF objSize2 = objGraphics.MeasureString(strCaption, objFont2);
-                objGraphics.DrawString(strCaption, objFont2, Brushes.Black, new PointF(400 - objSize2.Width / 2, 200));
-                objFont2.Dispose();
+                Font objCaptionFont = new Font("Calibri", 60, FontStyle.Bold);
+                SizeF objCaptionSize = objGraphics.MeasureString(strCaption, objCaptionFont);
+                objGraphics.DrawString(strCaption, objCaptionFont, Brushes.Black, new PointF(400 - objCaptionSize.Width / 2, 200));
+                objCaptionFont.Dispose();
 
 
                 System.IO.MemoryStream ms = new System.IO.MemoryStream();

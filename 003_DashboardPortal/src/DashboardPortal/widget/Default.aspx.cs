@@ -14,7 +14,7 @@ namespace WidgetGraph
 
             MainChart.Titles["Title"].Text = "Yearly Defect Analysis";
             
-            MainChart.ChartAreas["MainChartArea"].AxisX.Title = "Year"; ;
+            MainChart.ChartAreas["MainChartArea"].AxisX.Title = "Year";
             MainChart.ChartAreas["MainChartArea"].AxisY.Title = "Total";
 
             System.Web.UI.DataVisualization.Charting.Series objSeries = new System.Web.UI.DataVisualization.Charting.Series("Defect");
@@ -91,20 +91,20 @@ namespace WidgetGraph
                 AssetTypeCmb.SelectedValue = assetTypeID.ToString();
 
 
-                SqlCommand myCommand1 = oConn.CreateCommand();
-                myCommand1.CommandText = "Graph_YearlyDefect";
-                myCommand1.CommandType = System.Data.CommandType.StoredProcedure;
+                SqlCommand myCommandGraph = oConn.CreateCommand();
+                myCommandGraph.CommandText = "Graph_YearlyDefect";
+                myCommandGraph.CommandType = System.Data.CommandType.StoredProcedure;
 
-                SqlParameter myparam1 = new SqlParameter("@SiteID", System.Data.SqlDbType.Int);
-                myparam1.Value = siteID;
+                SqlParameter paramSite = new SqlParameter("@SiteID", System.Data.SqlDbType.Int);
+                paramSite.Value = siteID;
 
                 SqlParameter paramAssetType = new SqlParameter("@AssetTypeID", System.Data.SqlDbType.Int);
                 paramAssetType.Value = assetTypeID;
 
-                myCommand1.Parameters.Add(myparam1);
-                myCommand1.Parameters.Add(paramAssetType);
+                myCommandGraph.Parameters.Add(paramSite);
+                myCommandGraph.Parameters.Add(paramAssetType);
 
-                MainChart.DataSource = myCommand1.ExecuteReader(System.Data.CommandBehavior.CloseConnection);
+                MainChart.DataSource = myCommandGraph.ExecuteReader(System.Data.CommandBehavior.CloseConnection);
 
                 objSeries.XValueMember = "Caption";
                 objSeries.YValueMembers = "Total";
