@@ -62,9 +62,9 @@ namespace WidgetReport
                     SqlCommand cmdWidgetSourceProc = conn.CreateCommand();
                     cmdWidgetSourceProc.CommandType = CommandType.StoredProcedure;
                     cmdWidgetSourceProc.CommandText = widgetSourceProcName;
-                    SqlParameter pUserID1 = new SqlParameter("@UserID", SqlDbType.Int);
-                    pUserID1.Value = userID;
-                    cmdWidgetSourceProc.Parameters.Add(pUserID1);
+                    SqlParameter pUserID = new SqlParameter("@UserID", SqlDbType.Int);
+                    pUserID.Value = userID;
+                    cmdWidgetSourceProc.Parameters.Add(pUserID);
 
                     SqlCommand cmdWidgetParam = conn.CreateCommand();
                     cmdWidgetParam.CommandType = CommandType.StoredProcedure;
@@ -120,10 +120,10 @@ namespace WidgetReport
                     DataSet ds = new DataSet();
                     adapter.Fill(ds, "Data");
 
-                    ReportViewer memberReport = new ReportViewer();
+                    ReportViewer reportViewer = new ReportViewer();
 
-                    memberReport.LocalReport.ReportPath = string.Format("Report/{0}.rdlc", reportSource);
-                    memberReport.LocalReport.DataSources.Add(new Microsoft.Reporting.WebForms.ReportDataSource(string.Format("DataSet_{0}", reportSource), ds.Tables["Data"]));
+                    reportViewer.LocalReport.ReportPath = string.Format("Report/{0}.rdlc", reportSource);
+                    reportViewer.LocalReport.DataSources.Add(new Microsoft.Reporting.WebForms.ReportDataSource(string.Format("DataSet_{0}", reportSource), ds.Tables["Data"]));
 
 
                     string reportType = "Image";                           //Report rendering Is in PNG Format To Convert To Any Other Format Just Change
@@ -149,7 +149,7 @@ namespace WidgetReport
                     string mimeType;
                     string[] streamids;
                     Warning[] warnings;
-                    byte[] result = memberReport.LocalReport.Render(
+                    byte[] result = reportViewer.LocalReport.Render(
                           reportType,
                            deviceInfo,
                             out mimeType,

@@ -64,9 +64,9 @@ namespace WidgetReport
                         SqlCommand cmdWidgetSourceProc = conn.CreateCommand();
                         cmdWidgetSourceProc.CommandType = CommandType.StoredProcedure;
                         cmdWidgetSourceProc.CommandText = widgetSourceProcName;
-                        SqlParameter pUserID1 = new SqlParameter("@UserID", SqlDbType.Int);
-                        pUserID1.Value = userID;
-                        cmdWidgetSourceProc.Parameters.Add(pUserID1);
+                        SqlParameter pUserID = new SqlParameter("@UserID", SqlDbType.Int);
+                        pUserID.Value = userID;
+                        cmdWidgetSourceProc.Parameters.Add(pUserID);
 
                         SqlCommand cmdWidgetParam = conn.CreateCommand();
                         cmdWidgetParam.CommandType = CommandType.StoredProcedure;
