@@ -19,7 +19,7 @@ namespace lorraTix.Controllers
         [HttpGet]
         public AssetCollection Get()
         {
-            AssetCollection asset = new AssetCollection();
+            AssetCollection assetCollection = new AssetCollection();
 
             List<Asset> assets = new List<Asset>();
 
@@ -115,8 +115,8 @@ namespace lorraTix.Controllers
                 }
                 rdr.Close();
 
-                asset.Count = count;
-                asset.Lists = assets;
+                assetCollection.Count = count;
+                assetCollection.Lists = assets;
             }
             finally
             {
@@ -124,7 +124,7 @@ namespace lorraTix.Controllers
                 conn.Dispose();
             }
 
-            return asset;
+            return assetCollection;
         }
 
         // GET api/Asset/list/1
@@ -132,7 +132,7 @@ namespace lorraTix.Controllers
         [ActionName("list")]
         public AssetCollection GetAssetByVersion(int id)
         {
-            AssetCollection asset = new AssetCollection();
+            AssetCollection assetCollection = new AssetCollection();
 
             List<Asset> assets = new List<Asset>();
 
@@ -234,8 +234,8 @@ namespace lorraTix.Controllers
                 }
                 rdr.Close();
 
-                asset.Count = count;
-                asset.Lists = assets;
+                assetCollection.Count = count;
+                assetCollection.Lists = assets;
             }
             finally
             {
@@ -243,7 +243,7 @@ namespace lorraTix.Controllers
                 conn.Dispose();
             }
 
-            return asset;
+            return assetCollection;
         }
 
         // GET api/Asset/site/1
@@ -251,7 +251,7 @@ namespace lorraTix.Controllers
         [ActionName("site")]
         public AssetCollection GetAssetBySite(int id)
         {
-            AssetCollection asset = new AssetCollection();
+            AssetCollection assetCollection = new AssetCollection();
 
             List<Asset> assets = new List<Asset>();
 
@@ -353,8 +353,8 @@ namespace lorraTix.Controllers
                 }
                 rdr.Close();
 
-                asset.Count = count;
-                asset.Lists = assets;
+                assetCollection.Count = count;
+                assetCollection.Lists = assets;
             }
             finally
             {
@@ -362,7 +362,7 @@ namespace lorraTix.Controllers
                 conn.Dispose();
             }
 
-            return asset;
+            return assetCollection;
         }
 
         [HttpGet]

@@ -55,7 +55,7 @@ namespace lorraTix.Controllers
         public MatrixProbabilityCollection GetProbability()
         {
             MatrixProbabilityCollection ms = new MatrixProbabilityCollection();
-            List<MatrixProbability> statuses = new List<MatrixProbability>();
+            List<MatrixProbability> probabilities = new List<MatrixProbability>();
 
             SqlConnection con = new SqlConnection(System.Configuration.ConfigurationManager.ConnectionStrings["MSSQL"].ConnectionString);
             con.Open();
@@ -75,12 +75,12 @@ namespace lorraTix.Controllers
                     s.MatrixTypeID = Convert.ToInt32(dr["MatrixTypeID"]);
                     s.ProbabilityDesc = dr["ProbabilityDesc"].ToString();
                     s.OrderIndex = Convert.ToInt32(dr["OrderIndex"]);
-                    statuses.Add(s);
+                    probabilities.Add(s);
                     count = count + 1;
                 }
                 dr.Close();
                 ms.Count = count;
-                ms.MatrixProbabilities = statuses;
+                ms.MatrixProbabilities = probabilities;
             }
             finally
             {
@@ -96,7 +96,7 @@ namespace lorraTix.Controllers
         public MatrixConsequenceCollection GetConsequence()
         {
             MatrixConsequenceCollection ms = new MatrixConsequenceCollection();
-            List<MatrixConsequence> statuses = new List<MatrixConsequence>();
+            List<MatrixConsequence> consequences = new List<MatrixConsequence>();
 
             SqlConnection con = new SqlConnection(System.Configuration.ConfigurationManager.ConnectionStrings["MSSQL"].ConnectionString);
             con.Open();
@@ -116,12 +116,12 @@ namespace lorraTix.Controllers
                     s.MatrixTypeID = Convert.ToInt32(dr["MatrixTypeID"]);
                     s.ConsequenceDesc = dr["ConsequenceDesc"].ToString();
                     s.OrderIndex = Convert.ToInt32(dr["OrderIndex"]);
-                    statuses.Add(s);
+                    consequences.Add(s);
                     count = count + 1;
                 }
                 dr.Close();
                 ms.Count = count;
-                ms.MatrixConsequences = statuses;
+                ms.MatrixConsequences = consequences;
             }
             finally
             {

@@ -88,23 +88,23 @@ namespace lorraTix.Controllers
                 try
                 {
                     int RecordID = 0;
-                    SqlCommand cmd2 = con.CreateCommand();
-                    cmd2.CommandType = System.Data.CommandType.StoredProcedure;
-                    cmd2.CommandText = "WebService_GetRecordID";
+                    SqlCommand cmdRecordID = con.CreateCommand();
+                    cmdRecordID.CommandType = System.Data.CommandType.StoredProcedure;
+                    cmdRecordID.CommandText = "WebService_GetRecordID";
 
-                    SqlParameter prm7 = new SqlParameter("@FormCaption", SqlDbType.VarChar, 255);
-                    prm7.Value = "Petty Cash";
-                    SqlParameter prm8 = new SqlParameter("@LinkID", SqlDbType.VarChar, 50);
-                    prm8.Value = claim.LinkID;
-                    SqlParameter prm9 = new SqlParameter("@RecordID", SqlDbType.Int);
-                    prm9.Direction = ParameterDirection.Output;
-                    cmd2.Parameters.Add(prm7);
-                    cmd2.Parameters.Add(prm8);
-                    cmd2.Parameters.Add(prm9);
-                    cmd2.ExecuteNonQuery();
-                    if (prm9.Value != DBNull.Value)
+                    SqlParameter prmFormCaption = new SqlParameter("@FormCaption", SqlDbType.VarChar, 255);
+                    prmFormCaption.Value = "Petty Cash";
+                    SqlParameter prmLinkID = new SqlParameter("@LinkID", SqlDbType.VarChar, 50);
+                    prmLinkID.Value = claim.LinkID;
+                    SqlParameter prmRecordID = new SqlParameter("@RecordID", SqlDbType.Int);
+                    prmRecordID.Direction = ParameterDirection.Output;
+                    cmdRecordID.Parameters.Add(prmFormCaption);
+                    cmdRecordID.Parameters.Add(prmLinkID);
+                    cmdRecordID.Parameters.Add(prmRecordID);
+                    cmdRecordID.ExecuteNonQuery();
+                    if (prmRecordID.Value != DBNull.Value)
                     {
-                        RecordID = Convert.ToInt32(prm9.Value);
+                        RecordID = Convert.ToInt32(prmRecordID.Value);
                     }
                     else
                     {
@@ -115,17 +115,17 @@ namespace lorraTix.Controllers
                     cmd.CommandType = System.Data.CommandType.StoredProcedure;
                     cmd.CommandText = "WebService_PettyCash_UpdateStatus";
 
-                    SqlParameter prm = new SqlParameter("@PettyCashClaimID", SqlDbType.Int);
-                    prm.Value = RecordID;
-                    SqlParameter prm4 = new SqlParameter("@Approved", SqlDbType.Bit);
-                    prm4.Value = claim.Approved;
-                    SqlParameter prm10 = new SqlParameter("@AmountPaid", SqlDbType.Decimal);
-                    prm10.Precision = 18;
-                    prm10.Scale = 2;
-                    prm10.Value = claim.AmountPaid;
-                    cmd.Parameters.Add(prm);
-                    cmd.Parameters.Add(prm4);
-                    cmd.Parameters.Add(prm10);
+                    SqlParameter prmPettyCashClaimID = new SqlParameter("@PettyCashClaimID", SqlDbType.Int);
+                    prmPettyCashClaimID.Value = RecordID;
+                    SqlParameter prmApproved = new SqlParameter("@Approved", SqlDbType.Bit);
+                    prmApproved.Value = claim.Approved;
+                    SqlParameter prmAmountPaid = new SqlParameter("@AmountPaid", SqlDbType.Decimal);
+                    prmAmountPaid.Precision = 18;
+                    prmAmountPaid.Scale = 2;
+                    prmAmountPaid.Value = claim.AmountPaid;
+                    cmd.Parameters.Add(prmPettyCashClaimID);
+                    cmd.Parameters.Add(prmApproved);
+                    cmd.Parameters.Add(prmAmountPaid);
                     cmd.ExecuteNonQuery();
                 }
                 finally

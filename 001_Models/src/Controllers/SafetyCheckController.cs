@@ -21,8 +21,8 @@ namespace lorraTix.Controllers
         [HttpGet]
         public SafetyCheckCollection Get()
         {
-            SafetyCheckCollection hazardCollection = new SafetyCheckCollection();
-            List<SafetyCheck> hazards = new List<SafetyCheck>();
+            SafetyCheckCollection safetyCheckCollection = new SafetyCheckCollection();
+            List<SafetyCheck> safetyChecks = new List<SafetyCheck>();
 
             SqlConnection connection = new SqlConnection(ConfigurationManager.ConnectionStrings["MSSQL"].ConnectionString);
             connection.Open();
@@ -44,14 +44,14 @@ namespace lorraTix.Controllers
                     safetyCheck.StopMessage = reader["StopMessage"].ToString();
                     safetyCheck.RecordVersion = Convert.ToInt32(reader["RecordVersion"]);
 
-                    hazards.Add(safetyCheck);
+                    safetyChecks.Add(safetyCheck);
                     count++;
                 }
 
                 reader.Close();
 
-                hazardCollection.Count = count;
-                hazardCollection.SafetyChecks = hazards;
+                safetyCheckCollection.Count = count;
+                safetyCheckCollection.SafetyChecks = safetyChecks;
             }
             finally
             {
@@ -59,7 +59,7 @@ namespace lorraTix.Controllers
                 connection.Dispose();
             }
 
-            return hazardCollection;
+            return safetyCheckCollection;
         }
 
         [HttpGet]
@@ -73,8 +73,8 @@ namespace lorraTix.Controllers
         [ActionName("SyncCheck")]
         public SafetyCheckCollection GetSafetyCheckByVersion(int id)
         {
-            SafetyCheckCollection hazardCollection = new SafetyCheckCollection();
-            List<SafetyCheck> hazards = new List<SafetyCheck>();
+            SafetyCheckCollection safetyCheckCollection = new SafetyCheckCollection();
+            List<SafetyCheck> safetyChecks = new List<SafetyCheck>();
 
             SqlConnection connection = new SqlConnection(ConfigurationManager.ConnectionStrings["MSSQL"].ConnectionString);
             connection.Open();
@@ -100,14 +100,14 @@ namespace lorraTix.Controllers
                     safetyCheck.SafetyCheckName = reader["SafetyCheckName"].ToString();
                     safetyCheck.StopMessage = reader["StopMessage"].ToString();
                     safetyCheck.RecordVersion = Convert.ToInt32(reader["RecordVersion"]);
-                    hazards.Add(safetyCheck);
+                    safetyChecks.Add(safetyCheck);
                     count++;
                 }
 
                 reader.Close();
 
-                hazardCollection.Count = count;
-                hazardCollection.SafetyChecks = hazards;
+                safetyCheckCollection.Count = count;
+                safetyCheckCollection.SafetyChecks = safetyChecks;
             }
             finally
             {
@@ -115,7 +115,7 @@ namespace lorraTix.Controllers
                 connection.Dispose();
             }
 
-            return hazardCollection;
+            return safetyCheckCollection;
         }
 
         [HttpGet]
@@ -267,8 +267,8 @@ namespace lorraTix.Controllers
                     answerCommand.CommandType = System.Data.CommandType.StoredProcedure;
                     answerCommand.CommandText = "WebService_SafetyCheck_AddJobSafetyCheckAnswer";
 
-                    SqlParameter jobSafetyCheckID2 = new SqlParameter("@JobSafetyCheckID", SqlDbType.Int);
-                    jobSafetyCheckID2.Value = jobSafetyCheckID.Value;
+                    SqlParameter answerJobSafetyCheckID = new SqlParameter("@JobSafetyCheckID", SqlDbType.Int);
+                    answerJobSafetyCheckID.Value = jobSafetyCheckID.Value;
 
                     SqlParameter question = new SqlParameter("@Question", SqlDbType.Text);
                     question.Value = answer.Question;
@@ -295,7 +295,7 @@ namespace lorraTix.Controllers
                     SqlParameter orderIndex = new SqlParameter("@OrderIndex", SqlDbType.Int);
                     orderIndex.Value = answer.OrderIndex;
 
-                    answerCommand.Parameters.Add(jobSafetyCheckID2);
+                    answerCommand.Parameters.Add(answerJobSafetyCheckID);
                     answerCommand.Parameters.Add(question);
                     answerCommand.Parameters.Add(answerYes);
                     answerCommand.Parameters.Add(comment);

@@ -84,9 +84,9 @@ namespace lorraTix.Controllers
                     SqlCommand docCommand = connection.CreateCommand();
                     docCommand.CommandType = System.Data.CommandType.StoredProcedure;
                     docCommand.CommandText = "WebService_SalesInvoice_GetDocument";
-                    SqlParameter saleInvoiceID1 = new SqlParameter("@SaleInvoiceID", SqlDbType.Int);
-                    saleInvoiceID1.Value = i.SaleInvoiceID;
-                    docCommand.Parameters.Add(saleInvoiceID1);
+                    SqlParameter docSaleInvoiceID = new SqlParameter("@SaleInvoiceID", SqlDbType.Int);
+                    docSaleInvoiceID.Value = i.SaleInvoiceID;
+                    docCommand.Parameters.Add(docSaleInvoiceID);
 
                     SqlDataReader docReader = docCommand.ExecuteReader();
 
@@ -156,28 +156,28 @@ namespace lorraTix.Controllers
                 {
                     i.InvoiceItems = new List<SaleInvoiceItem>();
 
-                    SqlCommand newCommand = connection.CreateCommand();
-                    newCommand.CommandType = System.Data.CommandType.StoredProcedure;
-                    newCommand.CommandText = "WebService_SalesInvoice_GetItemBySaleInvoiceID";
+                    SqlCommand getItemsCommand = connection.CreateCommand();
+                    getItemsCommand.CommandType = System.Data.CommandType.StoredProcedure;
+                    getItemsCommand.CommandText = "WebService_SalesInvoice_GetItemBySaleInvoiceID";
 
                     SqlParameter saleInvoiceID = new SqlParameter("@SaleInvoiceID", SqlDbType.Int);
                     saleInvoiceID.Value = i.SaleInvoiceID;
-                    newCommand.Parameters.Add(saleInvoiceID);
+                    getItemsCommand.Parameters.Add(saleInvoiceID);
 
-                    SqlDataReader reader1 = newCommand.ExecuteReader();
+                    SqlDataReader itemReader = getItemsCommand.ExecuteReader();
 
-                    while (reader1.Read())
+                    while (itemReader.Read())
                     {
                         SaleInvoiceItem item = new SaleInvoiceItem();
-                        item.SaleInvoiceItemID = Convert.ToInt32(reader1["SaleInvoiceItemID"]);
-                        item.Description = reader1["Description"].ToString();
-                        item.AccountCode = reader1["AccountCode"].ToString();
-                        item.TaxCode = reader1["TaxCodeLinkID"].ToString();
-                        item.TotalExcGST = Convert.ToDecimal(reader1["TotalExcGST"]);
+                        item.SaleInvoiceItemID = Convert.ToInt32(itemReader["SaleInvoiceItemID"]);
+                        item.Description = itemReader["Description"].ToString();
+                        item.AccountCode = itemReader["AccountCode"].ToString();
+                        item.TaxCode = itemReader["TaxCodeLinkID"].ToString();
+                        item.TotalExcGST = Convert.ToDecimal(itemReader["TotalExcGST"]);
                         i.InvoiceItems.Add(item);
                     }
 
-                    reader1.Close();
+                    itemReader.Close();
                 }
             }
             finally

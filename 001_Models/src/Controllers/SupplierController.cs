@@ -63,29 +63,29 @@ namespace lorraTix.Controllers
                 foreach (Supplier s in list)
                 {
                     s.Contacts = new List<CompanyContact>();
-                    SqlCommand cmd3 = conn.CreateCommand();
-                    cmd3.CommandType = CommandType.StoredProcedure;
-                    cmd3.CommandText = "WebService_Company_GetContactByCompanyID";
+                    SqlCommand cmdContact = conn.CreateCommand();
+                    cmdContact.CommandType = CommandType.StoredProcedure;
+                    cmdContact.CommandText = "WebService_Company_GetContactByCompanyID";
 
-                    SqlParameter par3 = new SqlParameter("@CompanyID",SqlDbType.Int);
-                    par3.Value = s.CompanyID;
-                    cmd3.Parameters.Add(par3);
+                    SqlParameter parCompanyID = new SqlParameter("@CompanyID",SqlDbType.Int);
+                    parCompanyID.Value = s.CompanyID;
+                    cmdContact.Parameters.Add(parCompanyID);
 
-                    SqlDataReader rdr2 = cmd3.ExecuteReader();
-                    while (rdr2.Read())
+                    SqlDataReader rdrContact = cmdContact.ExecuteReader();
+                    while (rdrContact.Read())
                     {
                         //Additional Invoice Contact
-                        if (Convert.ToBoolean(rdr2["MainContact"]) == false && Convert.ToBoolean(rdr2["Invoice"]))
+                        if (Convert.ToBoolean(rdrContact["MainContact"]) == false && Convert.ToBoolean(rdrContact["Invoice"]))
                         {
                             CompanyContact cc = new CompanyContact();
-                            cc.CompanyContactID = Convert.ToInt32(rdr2["CompanyContactID"]);
-                            cc.FirstName = rdr2["FirstName"].ToString();
-                            cc.LastName = rdr2["LastName"].ToString();
-                            cc.Email = rdr2["EmailAddress"].ToString();
+                            cc.CompanyContactID = Convert.ToInt32(rdrContact["CompanyContactID"]);
+                            cc.FirstName = rdrContact["FirstName"].ToString();
+                            cc.LastName = rdrContact["LastName"].ToString();
+                            cc.Email = rdrContact["EmailAddress"].ToString();
                             s.Contacts.Add(cc);
                         }
                     }
-                    rdr2.Close();
+                    rdrContact.Close();
                 }
 
                 #endregion
@@ -154,31 +154,31 @@ namespace lorraTix.Controllers
                 foreach (Supplier s in list)
                 {
                     s.Contacts = new List<CompanyContact>();
-                    SqlCommand cmd3 = conn.CreateCommand();
+                    SqlCommand cmdContact = conn.CreateCommand();
 
 
-                    cmd3.CommandType = CommandType.StoredProcedure;
-                    cmd3.CommandText = "WebService_Company_GetContactByCompanyID";
+                    cmdContact.CommandType = CommandType.StoredProcedure;
+                    cmdContact.CommandText = "WebService_Company_GetContactByCompanyID";
 
-                    SqlParameter par3 = new SqlParameter("@CompanyID", SqlDbType.Int);
-                    par3.Value = s.CompanyID;
-                    cmd3.Parameters.Add(par3);
+                    SqlParameter parCompanyID = new SqlParameter("@CompanyID", SqlDbType.Int);
+                    parCompanyID.Value = s.CompanyID;
+                    cmdContact.Parameters.Add(parCompanyID);
 
-                    SqlDataReader rdr2 = cmd3.ExecuteReader();
-                    while (rdr2.Read())
+                    SqlDataReader rdrContact = cmdContact.ExecuteReader();
+                    while (rdrContact.Read())
                     {
                         //Additional invoice contact
-                        if (Convert.ToBoolean(rdr2["MainContact"]) == false && Convert.ToBoolean(rdr2["Invoice"]) == true)
+                        if (Convert.ToBoolean(rdrContact["MainContact"]) == false && Convert.ToBoolean(rdrContact["Invoice"]) == true)
                         {
                             CompanyContact cc = new CompanyContact();
-                            cc.CompanyContactID = Convert.ToInt32(rdr2["CompanyContactID"]);
-                            cc.FirstName = rdr2["FirstName"].ToString();
-                            cc.LastName = rdr2["LastName"].ToString();
-                            cc.Email = rdr2["EmailAddress"].ToString();
+                            cc.CompanyContactID = Convert.ToInt32(rdrContact["CompanyContactID"]);
+                            cc.FirstName = rdrContact["FirstName"].ToString();
+                            cc.LastName = rdrContact["LastName"].ToString();
+                            cc.Email = rdrContact["EmailAddress"].ToString();
                             s.Contacts.Add(cc);
                         }
                     }
-                    rdr2.Close();
+                    rdrContact.Close();
                 }
 
                 #endregion
