@@ -213,8 +213,8 @@ namespace QuavaDex
                     SqlDataReader dr = cmd.ExecuteReader();
                     while (dr.Read())
                     {
-                        XmlElement productNode = xd.CreateElement("customergroup");
-                        rootNode.AppendChild(productNode);
+                        XmlElement customerGroupNode = xd.CreateElement("customergroup");
+                        rootNode.AppendChild(customerGroupNode);
 
                         XmlElement customerGroupIDElement = xd.CreateElement("customergroupid");
                         customerGroupIDElement.InnerText = dr["CustomerGroupID"].ToString();
@@ -225,9 +225,9 @@ namespace QuavaDex
                         XmlElement customerCodeDescElement = xd.CreateElement("customercodedescription");
                         customerCodeDescElement.InnerText = dr["CustomerGroupDesc"].ToString();
 
-                        productNode.AppendChild(customerGroupIDElement);
-                        productNode.AppendChild(customerGroupCodeElement);
-                        productNode.AppendChild(customerCodeDescElement);
+                        customerGroupNode.AppendChild(customerGroupIDElement);
+                        customerGroupNode.AppendChild(customerGroupCodeElement);
+                        customerGroupNode.AppendChild(customerCodeDescElement);
                     }
 
                     dr.Close();
@@ -450,8 +450,8 @@ namespace QuavaDex
                     SqlDataReader dr = cmd.ExecuteReader();
                     while (dr.Read())
                     {
-                        XmlElement productNode = xd.CreateElement("taxgroup");
-                        rootNode.AppendChild(productNode);
+                        XmlElement taxGroupNode = xd.CreateElement("taxgroup");
+                        rootNode.AppendChild(taxGroupNode);
 
                         XmlElement taxGroupIDElement = xd.CreateElement("taxgroupid");
                         taxGroupIDElement.InnerText = dr["TaxGroupID"].ToString();
@@ -462,9 +462,9 @@ namespace QuavaDex
                         XmlElement taxCodeDescElement = xd.CreateElement("taxcodedescription");
                         taxCodeDescElement.InnerText = dr["TaxGroupDesc"].ToString();
 
-                        productNode.AppendChild(taxGroupIDElement);
-                        productNode.AppendChild(taxGroupCodeElement);
-                        productNode.AppendChild(taxCodeDescElement);
+                        taxGroupNode.AppendChild(taxGroupIDElement);
+                        taxGroupNode.AppendChild(taxGroupCodeElement);
+                        taxGroupNode.AppendChild(taxCodeDescElement);
                     }
 
                     dr.Close();
@@ -688,8 +688,8 @@ namespace QuavaDex
                     SqlDataReader dr = cmd.ExecuteReader();
                     while (dr.Read())
                     {
-                        XmlElement productNode = xd.CreateElement("taxcode");
-                        rootNode.AppendChild(productNode);
+                        XmlElement taxCodeNode = xd.CreateElement("taxcode");
+                        rootNode.AppendChild(taxCodeNode);
 
                         XmlElement taxCodeIDElement = xd.CreateElement("taxcodeid");
                         taxCodeIDElement.InnerText = dr["TaxCodeID"].ToString();
@@ -703,10 +703,10 @@ namespace QuavaDex
                         XmlElement taxLinkIDElement = xd.CreateElement("linkid");
                         taxLinkIDElement.InnerText = dr["LinkID"].ToString();
 
-                        productNode.AppendChild(taxCodeIDElement);
-                        productNode.AppendChild(taxCodeDescElement);
-                        productNode.AppendChild(taxRateElement);
-                        productNode.AppendChild(taxLinkIDElement);
+                        taxCodeNode.AppendChild(taxCodeIDElement);
+                        taxCodeNode.AppendChild(taxCodeDescElement);
+                        taxCodeNode.AppendChild(taxRateElement);
+                        taxCodeNode.AppendChild(taxLinkIDElement);
                     }
 
                     dr.Close();

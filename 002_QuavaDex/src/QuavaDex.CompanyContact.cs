@@ -913,8 +913,8 @@ namespace QuavaDex
 				CheckLogin(username, password);
 				XmlDocument xmlDoc = new XmlDocument();
 				xmlDoc.AppendChild(xmlDoc.CreateXmlDeclaration("1.0", "utf-8", null));
-				XmlElement siteNode = xmlDoc.CreateElement("sites");
-				xmlDoc.AppendChild(siteNode);
+				XmlElement sitesNode = xmlDoc.CreateElement("sites");
+				xmlDoc.AppendChild(sitesNode);
 
 
 				SqlConnection conn = new SqlConnection(ConfigurationManager.ConnectionStrings["MSSQL"].ConnectionString);
@@ -930,8 +930,8 @@ namespace QuavaDex
 
 					while (reader.Read())
 					{
-						XmlElement sNode = xmlDoc.CreateElement("site");
-						siteNode.AppendChild(sNode);
+						XmlElement siteNode = xmlDoc.CreateElement("site");
+						sitesNode.AppendChild(siteNode);
 
 						XmlElement siteIDNode = xmlDoc.CreateElement("siteid");
 						siteIDNode.InnerText = reader["SiteID"].ToString();
@@ -939,8 +939,8 @@ namespace QuavaDex
 						XmlElement siteNameNode = xmlDoc.CreateElement("sitename");
 						siteNameNode.InnerText = reader["SiteName"].ToString();
 
-						sNode.AppendChild(siteIDNode);
-						sNode.AppendChild(siteNameNode);
+						siteNode.AppendChild(siteIDNode);
+						siteNode.AppendChild(siteNameNode);
 					}
 
 					reader.Close();

@@ -366,12 +366,12 @@ namespace QuavaDex
                     {
                         XmlElement inventoryE = doc.CreateElement("inventory");
                         inventoryListE.AppendChild(inventoryE);
-                        XmlElement inventoryIDE = doc.CreateElement("storepositioninventoryid");
-                        inventoryIDE.InnerText = rdr["StorePositionInventoryID"].ToString();
+                        XmlElement storePositionInventoryIDE = doc.CreateElement("storepositioninventoryid");
+                        storePositionInventoryIDE.InnerText = rdr["StorePositionInventoryID"].ToString();
                         XmlElement jobIDE = doc.CreateElement("jobid");
                         jobIDE.InnerText = rdr["JobID"].ToString();
-                        XmlElement inventoryStockIDE = doc.CreateElement("inventoryid");
-                        inventoryStockIDE.InnerText = rdr["InventoryID"].ToString();
+                        XmlElement inventoryIDE = doc.CreateElement("inventoryid");
+                        inventoryIDE.InnerText = rdr["InventoryID"].ToString();
                         XmlElement storePositionIDE = doc.CreateElement("storepositionid");
                         storePositionIDE.InnerText = rdr["StorePositionID"].ToString();
                         XmlElement qtyE = doc.CreateElement("qty");
@@ -383,9 +383,9 @@ namespace QuavaDex
                         XmlElement noteE = doc.CreateElement("note");
                         noteE.InnerText = rdr["Notes"].ToString();
 
-                        inventoryE.AppendChild(inventoryIDE);
+                        inventoryE.AppendChild(storePositionInventoryIDE);
                         inventoryE.AppendChild(jobIDE);
-                        inventoryE.AppendChild(inventoryStockIDE);
+                        inventoryE.AppendChild(inventoryIDE);
                         inventoryE.AppendChild(storePositionIDE);
                         inventoryE.AppendChild(qtyE);
                         inventoryE.AppendChild(dateCreatedE);
@@ -469,8 +469,8 @@ namespace QuavaDex
                         assetIDE.InnerText = rdr["AssetID"].ToString();
                         XmlElement maintainedE = doc.CreateElement("maintained");
                         maintainedE.InnerText = rdr["Maintained"].ToString();
-                        XmlElement rwmE = doc.CreateElement("requiresmorework");
-                        rwmE.InnerText = rdr["RequiresMoreWork"].ToString();
+                        XmlElement requiresMoreWorkE = doc.CreateElement("requiresmorework");
+                        requiresMoreWorkE.InnerText = rdr["RequiresMoreWork"].ToString();
                         XmlElement defectE = doc.CreateElement("defect");
                         defectE.InnerText = rdr["Defect"].ToString();
                         XmlElement enteredDateE = doc.CreateElement("entereddate");
@@ -490,7 +490,7 @@ namespace QuavaDex
                         assetE.AppendChild(jobIDE);
                         assetE.AppendChild(assetIDE);
                         assetE.AppendChild(maintainedE);
-                        assetE.AppendChild(rwmE);
+                        assetE.AppendChild(requiresMoreWorkE);
                         assetE.AppendChild(defectE);
                         assetE.AppendChild(enteredDateE);
                         assetE.AppendChild(gpsLatitudeE);

@@ -356,7 +356,7 @@ namespace QuavaDex
             Trace.Indent();
 
             // Set the default return value.
-            bool hasRows = false;
+            bool success = false;
 
             // Set the default message.
             message = "";
@@ -405,7 +405,7 @@ namespace QuavaDex
                         if (paramMessage.Value.ToString().Length == 0)
                         {
                             message = "Purchase order status updated.";
-                            hasRows = true;
+                            success = true;
                         }
                         else
                         {
@@ -427,15 +427,15 @@ namespace QuavaDex
                 message = ex.Message;
 
                 // Returns failed.
-                hasRows = false;
+                success = false;
             }
 
             Trace.Unindent();
 
             // Log the information.
-            Trace.WriteLine(string.Format("Return {0}, Output Parameter[Message = \"{1}\"]", hasRows, message));
+            Trace.WriteLine(string.Format("Return {0}, Output Parameter[Message = \"{1}\"]", success, message));
 
-            return hasRows;
+            return success;
         }
 
         [WebMethod(Description = "This method returns a list of all purchase invoices in the system.")]
@@ -451,7 +451,7 @@ namespace QuavaDex
             // Indent the output.
             Trace.Indent();
 
-            bool hasRows = false;
+            bool success = false;
 
             purchaseInvoiceList = null;
 
@@ -560,22 +560,22 @@ namespace QuavaDex
                 purchaseInvoiceList = doc;
 
                 // Returns success.
-                hasRows = true;
+                success = true;
             }
             catch (System.Exception ex)
             {
                 message = ex.Message;
 
                 // Returns failed.
-                hasRows = false;
+                success = false;
             }
 
             Trace.Unindent();
 
             // Log the information.
-            Trace.WriteLine(string.Format("Return {0}, Output Parameter[Message = \"{1}\"]", hasRows, message));
+            Trace.WriteLine(string.Format("Return {0}, Output Parameter[Message = \"{1}\"]", success, message));
 
-            return hasRows;
+            return success;
         }
 
         [WebMethod(Description = "This method returns the purchase invoice details.")]
@@ -721,23 +721,23 @@ namespace QuavaDex
                             while (sr.Read())
                             {
                                 // Create a new item node.
-                                XmlElement nodePurchaseInvoice = doc.CreateElement("item");
-                                nodeItems.AppendChild(nodePurchaseInvoice);
+                                XmlElement nodePurchaseInvoiceItem = doc.CreateElement("item");
+                                nodeItems.AppendChild(nodePurchaseInvoiceItem);
 
                                 // Create the purchase order id node.
                                 XmlElement nodePurchaseOrderID = doc.CreateElement("purchaseorderid");
                                 nodePurchaseOrderID.InnerText = sr["PurchaseOrderID"].ToString();
-                                nodePurchaseInvoice.AppendChild(nodePurchaseOrderID);
+                                nodePurchaseInvoiceItem.AppendChild(nodePurchaseOrderID);
 
                                 // Create the purchase order no node.
                                 XmlElement nodePurchaseOrderNo = doc.CreateElement("purchaseorderno");
                                 nodePurchaseOrderNo.InnerText = sr["PurchaseOrderNo"].ToString();
-                                nodePurchaseInvoice.AppendChild(nodePurchaseOrderNo);
+                                nodePurchaseInvoiceItem.AppendChild(nodePurchaseOrderNo);
 
                                 // Create the date created node.
                                 XmlElement nodeDateCreated = doc.CreateElement("datecreated");
                                 nodeDateCreated.InnerText = sr["DateCreated"].ToString();
-                                nodePurchaseInvoice.AppendChild(nodeDateCreated);
+                                nodePurchaseInvoiceItem.AppendChild(nodeDateCreated);
                             }
                         }
 
@@ -792,7 +792,7 @@ namespace QuavaDex
             Trace.Indent();
 
             // Set the default return value.
-            bool hasRows = false;
+            bool success = false;
 
             // Set the default message.
             message = "";
@@ -846,7 +846,7 @@ namespace QuavaDex
                         if (paramMessage.Value.ToString().Length == 0)
                         {
                             message = "Purchase invoice status updated.";
-                            hasRows = true;
+                            success = true;
                         }
                         else
                         {
@@ -868,15 +868,15 @@ namespace QuavaDex
                 message = ex.Message;
 
                 // Returns failed.
-                hasRows = false;
+                success = false;
             }
 
             Trace.Unindent();
 
             // Log the information.
-            Trace.WriteLine(string.Format("Return {0}, Output Parameter[Message = \"{1}\"]", hasRows, message));
+            Trace.WriteLine(string.Format("Return {0}, Output Parameter[Message = \"{1}\"]", success, message));
 
-            return hasRows;
+            return success;
         }
 
         [WebMethod(Description = "This method update the purchase line item ref code.")]
@@ -893,7 +893,7 @@ namespace QuavaDex
             Trace.Indent();
 
             // Set the default return value.
-            bool hasRows = false;
+            bool success = false;
 
             // Set the default message.
             message = "";
@@ -939,7 +939,7 @@ namespace QuavaDex
                         if (paramMessage.Value.ToString().Length == 0)
                         {
                             message = "Purchase line updated.";
-                            hasRows = true;
+                            success = true;
                         }
                         else
                         {
@@ -961,15 +961,15 @@ namespace QuavaDex
                 message = ex.Message;
 
                 // Returns failed.
-                hasRows = false;
+                success = false;
             }
 
             Trace.Unindent();
 
             // Log the information.
-            Trace.WriteLine(string.Format("Return {0}, Output Parameter[Message = \"{1}\"]", hasRows, message));
+            Trace.WriteLine(string.Format("Return {0}, Output Parameter[Message = \"{1}\"]", success, message));
 
-            return hasRows;
+            return success;
         }
     }
 }
