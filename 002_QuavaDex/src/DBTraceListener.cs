@@ -71,11 +71,11 @@ namespace TestTraceClassSrc
         {
             try
             {
-                SqlConnection objVotingConn = new SqlConnection(m_ConnectionString);
-                objVotingConn.Open();
+                SqlConnection objConn = new SqlConnection(m_ConnectionString);
+                objConn.Open();
 
                 SqlCommand objComm = new SqlCommand();
-                objComm.Connection = objVotingConn;
+                objComm.Connection = objConn;
                 objComm.CommandText = "WebServiceLog_Add";
                 objComm.CommandType = CommandType.StoredProcedure;
 
@@ -97,8 +97,8 @@ namespace TestTraceClassSrc
                 finally
                 {
                     objComm.Dispose();
-                    objVotingConn.Close();
-                    objVotingConn.Dispose();
+                    objConn.Close();
+                    objConn.Dispose();
                 }
 
                 buffer = "";

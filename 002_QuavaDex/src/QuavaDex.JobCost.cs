@@ -105,14 +105,14 @@ namespace QuavaDex
             try
             {
                 CheckLogin(username, password);
-                string location = "";
+                string msg = "";
 
-                location += itemID.Trim() == "" ? "Item id is empty" + Environment.NewLine : "";
-                location += serviceTypeDesc.Trim() == "" ? "Service type is empty" + Environment.NewLine : "";
+                msg += itemID.Trim() == "" ? "Item id is empty" + Environment.NewLine : "";
+                msg += serviceTypeDesc.Trim() == "" ? "Service type is empty" + Environment.NewLine : "";
 
-                if (location.Length > 0)
+                if (msg.Length > 0)
                 {
-                    message = location;
+                    message = msg;
                 }
                 else
                 {
@@ -140,26 +140,26 @@ namespace QuavaDex
                         SqlParameter param5 = new SqlParameter("@InActive", System.Data.SqlDbType.Bit);
                         param5.Value = inactive;
 
-                        SqlParameter param10 = new SqlParameter("@Message", System.Data.SqlDbType.VarChar, 4000);
-                        param10.Direction = ParameterDirection.Output;
+                        SqlParameter param6 = new SqlParameter("@Message", System.Data.SqlDbType.VarChar, 4000);
+                        param6.Direction = ParameterDirection.Output;
 
                         cmd.Parameters.Add(param1);
                         cmd.Parameters.Add(param2);
                         cmd.Parameters.Add(param3);
                         cmd.Parameters.Add(param4);
                         cmd.Parameters.Add(param5);
-                        cmd.Parameters.Add(param10);
+                        cmd.Parameters.Add(param6);
 
                         cmd.ExecuteNonQuery();
 
-                        if (param10.Value.ToString().Length == 0)
+                        if (param6.Value.ToString().Length == 0)
                         {
                             message = "Service type created.";
                             success = true;
                         }
                         else
                         {
-                            message = param10.Value.ToString();
+                            message = param6.Value.ToString();
                         }
                     }
                     finally
@@ -199,14 +199,14 @@ namespace QuavaDex
             try
             {
                 CheckLogin(username, password);
-                string location = "";
+                string msg = "";
 
-                location += serviceTypeID == 0 ? "Service type id is empty" + Environment.NewLine : "";
-                location += serviceTypeDesc.Trim() == "" ? "Service type is empty" + Environment.NewLine : "";
+                msg += serviceTypeID == 0 ? "Service type id is empty" + Environment.NewLine : "";
+                msg += serviceTypeDesc.Trim() == "" ? "Service type is empty" + Environment.NewLine : "";
 
-                if (location.Length > 0)
+                if (msg.Length > 0)
                 {
-                    message = location;
+                    message = msg;
                 }
                 else
                 {
@@ -237,8 +237,8 @@ namespace QuavaDex
                         SqlParameter param6 = new SqlParameter("@InActive", System.Data.SqlDbType.Bit);
                         param6.Value = inactive;
 
-                        SqlParameter param10 = new SqlParameter("@Message", System.Data.SqlDbType.VarChar, 4000);
-                        param10.Direction = ParameterDirection.Output;
+                        SqlParameter param7 = new SqlParameter("@Message", System.Data.SqlDbType.VarChar, 4000);
+                        param7.Direction = ParameterDirection.Output;
 
                         cmd.Parameters.Add(param1);
                         cmd.Parameters.Add(param2);
@@ -246,18 +246,18 @@ namespace QuavaDex
                         cmd.Parameters.Add(param4);
                         cmd.Parameters.Add(param5);
                         cmd.Parameters.Add(param6);
-                        cmd.Parameters.Add(param10);
+                        cmd.Parameters.Add(param7);
 
                         cmd.ExecuteNonQuery();
 
-                        if (param10.Value.ToString().Length == 0)
+                        if (param7.Value.ToString().Length == 0)
                         {
                             message = "Service type updated.";
                             success = true;
                         }
                         else
                         {
-                            message = param10.Value.ToString();
+                            message = param7.Value.ToString();
                         }
                     }
                     finally
@@ -299,15 +299,15 @@ namespace QuavaDex
             try
             {
                 CheckLogin(username, password);
-                string location = "";
+                string msg = "";
 
-                location += jobID == 0 ? "Job id is empty" + Environment.NewLine : "";
-                location += description.Trim() == "" ? "Description is empty" + Environment.NewLine : "";
-                location += refID == 0 && itemRefCode == "" ? "Ref id and item ref code can not both be empty" + Environment.NewLine : "";
+                msg += jobID == 0 ? "Job id is empty" + Environment.NewLine : "";
+                msg += description.Trim() == "" ? "Description is empty" + Environment.NewLine : "";
+                msg += refID == 0 && itemRefCode == "" ? "Ref id and item ref code can not both be empty" + Environment.NewLine : "";
 
-                if (location.Length > 0)
+                if (msg.Length > 0)
                 {
-                    message = location;
+                    message = msg;
                 }
                 else
                 {
@@ -425,15 +425,15 @@ namespace QuavaDex
             try
             {
                 CheckLogin(username, password);
-                string location = "";
+                string msg = "";
 
-                location += jobID == 0 ? "Job id is empty" + Environment.NewLine : "";
-                location += description.Trim() == "" ? "Description is empty" + Environment.NewLine : "";
-                location += refID == 0 ? "Ref id is empty" + Environment.NewLine : "";
+                msg += jobID == 0 ? "Job id is empty" + Environment.NewLine : "";
+                msg += description.Trim() == "" ? "Description is empty" + Environment.NewLine : "";
+                msg += refID == 0 ? "Ref id is empty" + Environment.NewLine : "";
 
-                if (location.Length > 0)
+                if (msg.Length > 0)
                 {
-                    message = location;
+                    message = msg;
                 }
                 else
                 {
@@ -539,13 +539,13 @@ namespace QuavaDex
             try
             {
                 CheckLogin(username, password);
-                string location = "";
+                string msg = "";
 
-                location += jobAdditonalCostID == 0 ? "Job additional cost id is empty" + Environment.NewLine : "";
+                msg += jobAdditonalCostID == 0 ? "Job additional cost id is empty" + Environment.NewLine : "";
 
-                if (location.Length > 0)
+                if (msg.Length > 0)
                 {
-                    message = location;
+                    message = msg;
                 }
                 else
                 {
@@ -609,13 +609,13 @@ namespace QuavaDex
                 XmlElement root = doc.CreateElement("datas");
                 doc.AppendChild(root);
 
-                string location = "";
+                string msg = "";
 
-                location += lookup.Trim() == "" ? "Lookup is empty" + Environment.NewLine : "";
+                msg += lookup.Trim() == "" ? "Lookup is empty" + Environment.NewLine : "";
                 
-                if (location.Length > 0)
+                if (msg.Length > 0)
                 {
-                    message = location;
+                    message = msg;
                 }
                 else
                 {
@@ -636,10 +636,10 @@ namespace QuavaDex
 
                             for (int i = 0; i < rdr.FieldCount; i++)
                             {
-                                XmlElement id = doc.CreateElement(XmlConvert.EncodeLocalName(rdr.GetName(i)));
-                                id.InnerText = rdr[i].ToString();
+                                XmlElement field = doc.CreateElement(XmlConvert.EncodeLocalName(rdr.GetName(i)));
+                                field.InnerText = rdr[i].ToString();
 
-                                ele.AppendChild(id);
+                                ele.AppendChild(field);
                             }
                         }
 
@@ -691,13 +691,13 @@ namespace QuavaDex
                 XmlElement root = doc.CreateElement("datas");
                 doc.AppendChild(root);
 
-                string location = "";
+                string msg = "";
 
-                location += surveyProcedure.Trim() == "" ? "Survey Procedure is empty" + Environment.NewLine : "";
+                msg += surveyProcedure.Trim() == "" ? "Survey Procedure is empty" + Environment.NewLine : "";
 
-                if (location.Length > 0)
+                if (msg.Length > 0)
                 {
-                    message = location;
+                    message = msg;
                 }
                 else
                 {
@@ -731,10 +731,10 @@ namespace QuavaDex
 
                             for (int i = 0; i < rdr.FieldCount; i++)
                             {
-                                XmlElement id = doc.CreateElement(XmlConvert.EncodeLocalName(rdr.GetName(i)));
-                                id.InnerText = rdr[i].ToString();
+                                XmlElement field = doc.CreateElement(XmlConvert.EncodeLocalName(rdr.GetName(i)));
+                                field.InnerText = rdr[i].ToString();
 
-                                ele.AppendChild(id);
+                                ele.AppendChild(field);
                             }
                         }
 

@@ -364,9 +364,9 @@ namespace QuavaDex
                         SqlCommand cmd = conn.CreateCommand();
                         cmd.CommandText = "WebService_Building_GetPhoto";
                         cmd.CommandType = System.Data.CommandType.StoredProcedure;
-                        SqlParameter prmAssetID = new SqlParameter("@BuildingID", System.Data.SqlDbType.Int);
-                        prmAssetID.Value = buildingID;
-                        cmd.Parameters.Add(prmAssetID);
+                        SqlParameter prmBuildingID = new SqlParameter("@BuildingID", System.Data.SqlDbType.Int);
+                        prmBuildingID.Value = buildingID;
+                        cmd.Parameters.Add(prmBuildingID);
                         SqlDataReader rdr = cmd.ExecuteReader();
                         while (rdr.Read())
                         {

@@ -567,14 +567,14 @@ namespace QuavaDex
                             sqlCommand.CommandType = System.Data.CommandType.StoredProcedure;
 
                             // Create the input parameters
-                            SqlParameter thisImageOrderID = new SqlParameter("@PurchaseOrderID", System.Data.SqlDbType.Int);
-                            thisImageOrderID.Value = OutputPurchaseOrderID.Value;
+                            SqlParameter thisPurchaseOrderID = new SqlParameter("@PurchaseOrderID", System.Data.SqlDbType.Int);
+                            thisPurchaseOrderID.Value = OutputPurchaseOrderID.Value;
                             SqlParameter InputFilename = new SqlParameter("@Filename", System.Data.SqlDbType.VarChar, 100);
                             InputFilename.Value = orderNo + ".jpg";
                             SqlParameter InputImage = new SqlParameter("@Image", System.Data.SqlDbType.Image, image.Length);
                             InputImage.Value = image;
 
-                            sqlCommand.Parameters.Add(thisImageOrderID);
+                            sqlCommand.Parameters.Add(thisPurchaseOrderID);
                             sqlCommand.Parameters.Add(InputFilename);
                             sqlCommand.Parameters.Add(InputImage);
 
